@@ -8,11 +8,9 @@ using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
-using DevExpress.Web.Data;
 using DevExpress.Web.ASPxGridView;
 using System.Data.SqlClient;
 using DevExpress.Web.ASPxEditors;
-using DevExpress.Web.ASPxTabControl;
 
 public partial class management_stt : System.Web.UI.Page, System.Web.SessionState.IRequiresSessionState, System.Web.UI.ICallbackEventHandler
 {

@@ -1,0 +1,1 @@
+<%@ Application Language="C#" ClassName="BackOfficeApplication" Inherits="ASP.global_asax" %>

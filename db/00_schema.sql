@@ -1,0 +1,1 @@
+drop schema if exists dbo cascade; create schema dbo;

@@ -503,7 +503,7 @@ public partial class management_stt : System.Web.UI.Page, System.Web.SessionStat
             "STTRates_ID, STTRates_CompanyID, STTRates_ExchangeSegmentID, STTRates_ChargeGroupID, STTRates_DateFrom, STTRates_DateTo, STTRates_RateDelBuy," +
             " STTRates_RateDelSale, STTRates_RateSqr, STTRates_OnAuction,STTRates_RateFutBuy,STTRates_RateFutSale,STTRates_RateFutExp,STTRates_OptBasis,STTRates_RateOptBuy,STTRates_RateOptSale,STTRates_FSBasis,STTRates_RateFS," +
             "STTRates_ApplicableFor,STTRates_GnAcCodeControl,STTRates_GnAcCodeUnrealised,STTRates_GnAcCodePro,STTRates_CreateUser," +
-            "STTRates_CreateDateTime,STTRates_ModifyUser,STTRates_ModifyDateTime,'U'", " STTRates_ID='" + System.Web.HttpContext.Current.Session["KeyVal"].ToString() + "'");
+            "STTRates_CreateDateTime,STTRates_ModifyUser,STTRates_ModifyDateTime,'U',STTRates_RateDelBuyETF,STTRates_RateDelSaleETF,STTRates_RateSqrETF", " STTRates_ID='" + System.Web.HttpContext.Current.Session["KeyVal"].ToString() + "'");
             oDBEngine.SetFieldValue("Config_STTRates", st7, " STTRates_ID='" + System.Web.HttpContext.Current.Session["KeyVal"].ToString() + "'");
             #endregion
 

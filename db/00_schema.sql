@@ -1,1 +1,0 @@
-drop schema if exists dbo cascade; create schema dbo;

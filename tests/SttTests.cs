@@ -8,6 +8,7 @@ public class SttTests
 
     static long Save(string date, string group)
     {
+        Site.Sql("delete from Config_STTRates where STTRates_DateFrom = to_date($1, 'DD-MM-YYYY')", date);
         var site = new Site();
         site.Get("/management/stt.aspx?id=ADD");
         site.Post(Rate(date, group), "btnSave");

@@ -1,0 +1,80 @@
+public class SbcTests
+{
+    const string Zz = "usersegid=3";
+
+    static int Row(string date, string mainAccount, string subAccount) => (int)Site.Scalar(@"insert into Config_SBC (SBC_CompanyID, SBC_ExchangeSegmentID,
+        SBC_ChargeGroupID, SBC_DateFrom, SBC_Rate, SBC_STApplicable, SBC_ApplicableFor, SBC_GnAcCode, SBC_SbAcCode, SBC_GnAcCodeST, SBC_SbAcCodeST,
+        SBC_CreateUser, SBC_RateOPT) values ('COR0000001', '3', 'CG01', $1::date, 0.5, 'Yes', 'All', $2, $3, $2, $3, 1, 0.7) returning SBC_ID", date, mainAccount, subAccount);
+
+    [Fact]
+    public void AddFormShowsCompanySegmentTodayNoAllAndTheZzCells()
+    {
+        var html = new Site(Zz, "userlastsegment=3").Get("/management/SBCfee.aspx?id=ADD");
+        Assert.Contains("selected=\"selected\">Demo Broking Ltd<", html);
+        Assert.Contains("selected=\"selected\">MCX - ZZ<", html);
+        Assert.Contains("value=\"" + DateTime.Today.ToString("dd-MM-yyyy") + "\" name=\"Dateedit\"", html);
+        Assert.Contains("<option value=\"No\" selected=\"selected\">", html);
+        Assert.Contains("<option value=\"All\" selected=\"selected\">", html);
+        Assert.Contains("id=\"td_fo\"", html);
+        Assert.DoesNotContain("id=\"td_old\"", html);
+
+        html = new Site().Get("/management/SBCfee.aspx?id=ADD");
+        Assert.DoesNotContain("id=\"td_fo\"", html);
+        Assert.Contains("id=\"td_old\"", html);
+    }
+
+    [Fact]
+    public void SavingANewFeeStoresItOnceAndAlertsOnTheSameDateAgain()
+    {
+        var fee = new Dictionary<string, string> { ["Dateedit"] = "01-05-2030", ["txtrate"] = "0.3", ["txtrate1"] = "", ["txtGroup"] = "Retail[CG01]", ["txtGroup_hidden"] = "CG01" };
+        Site.Sql("delete from Config_SBC where SBC_DateFrom = '2030-05-01'");
+        var site = new Site(Zz, "userlastsegment=3");
+        site.Get("/management/SBCfee.aspx?id=ADD");
+        site.Post(fee, "btnSave");
+        Assert.Equal(new object[] { "COR0000001", "3", 0.3m, 0m, "No", "All", 1 }, Site.Rows(@"select SBC_CompanyID, SBC_ExchangeSegmentID, SBC_Rate,
+            SBC_RateOPT, SBC_STApplicable, SBC_ApplicableFor, SBC_CreateUser from Config_SBC where SBC_DateFrom = '2030-05-01'")[0]);
+
+        site.Get("/management/SBCfee.aspx?id=ADD");
+        Assert.Contains("ALERT('')", site.Post(fee, "btnSave"));
+        Assert.Equal(1L, Site.Scalar("select count(*) from Config_SBC where SBC_DateFrom = '2030-05-01'"));
+    }
+
+    [Fact]
+    public void EditFormShowsTheRowAndSavingLogsTheOldRowThenUpdates()
+    {
+        int id = Row("2030-05-02", "SYSTM00002", "CL02");
+        var site = new Site(Zz);
+        var html = site.Get("/management/SBCfee.aspx?id=" + id);
+        Assert.Contains("value=\"02-05-2030\" name=\"Dateedit\"", html);
+        Assert.Contains("value=\"0.5000\" name=\"txtrate\"", html);
+        Assert.Contains("value=\"0.7000\" name=\"txtrate1\"", html);
+        Assert.Contains("value=\"Retail[CG01]\"", html);
+        Assert.Matches("id=\"ddlrsubacc\".*<option value=\"CL01\">Client One</option><option value=\"CL02\" selected=\"selected\">", html);
+        Assert.Matches("id=\"ddlunrsubacc\".*<option value=\"CL01\">Client One</option><option value=\"CL02\" selected=\"selected\">", html);
+
+        site.Post(new() { ["txtrate"] = "0.4", ["ddlrsubacc"] = "CL01" }, "btnSave");
+        Assert.Equal(new object[] { 0.4m, "CL01", 1 }, Site.Rows("select SBC_Rate, SBC_SbAcCode, SBC_ModifyUser from Config_SBC where SBC_ID = $1", id)[0]);
+        Assert.Equal(new object[] { 0.5m, "CL02", 0.7m, "U" }, Site.Rows("select SBC_Rate, SBC_SbAcCode, SBC_RateOPT, SBC_Status from Config_SBC_Log where SBC_ID = $1", id)[0]);
+    }
+
+    [Fact]
+    public void CallbacksAnswerForCustomAccountsAndCompanies()
+    {
+        var site = new Site();
+        site.Get("/management/SBCfee.aspx?id=ADD");
+        Assert.Equal("AccRel~Y", site.Callback("__Page", "AccRel~SYSTM00002"));
+        Assert.Equal("AccUnRel~N", site.Callback("__Page", "AccUnRel~SYSTM00001"));
+        Assert.Equal("Segment~Y", site.Callback("__Page", "Segment~COR0000001"));
+    }
+
+    [Fact]
+    public void SubAccountCallbacksRebindTheListWithTheMainAccountsSubAccounts()
+    {
+        var site = new Site();
+        site.Get("/management/SBCfee.aspx?id=ADD");
+        string list = "<option value=\"CL01\">Client One</option><option value=\"CL02\">Client Two</option>";
+        Assert.Equal(list, site.Callback("ddlrsubacc", "SYSTM00002"));
+        Assert.Equal(list, site.Callback("ddlunrsubacc", "SYSTM00002"));
+        Assert.Equal("", site.Callback("ddlunrsubacc", "SYSTM00001"));
+    }
+}

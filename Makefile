@@ -31,6 +31,7 @@ start: all
 	@if ! pg_lsclusters -h | grep -q '^15 *main .*online'; then pg_ctlcluster 15 main start && touch $(RUN)/pg-started; fi
 	runuser -u postgres -- psql -q -v ON_ERROR_STOP=1 -c "do \$$\$$ begin create role backoffice login password 'backoffice'; exception when duplicate_object then null; end \$$\$$; grant pg_read_server_files to backoffice;"
 	runuser -u postgres -- psql -lqt | cut -d'|' -f1 | grep -qw backoffice || runuser -u postgres -- createdb -O backoffice backoffice
+	runuser -u postgres -- psql -q -d backoffice -c "grant execute on function pg_read_file(text) to backoffice;"
 	cat db/*.sql | PGPASSWORD=backoffice psql -q -v ON_ERROR_STOP=1 -h 127.0.0.1 -U backoffice backoffice
 	nohup dotnet bin/sqlserver/SqlServer.dll $(TDS_PORT) "$(PG_CONNECTION)" > $(RUN)/sqlserver.log 2>&1 & echo $$! > $(RUN)/sqlserver.pid
 	MONO_IOMAP=all nohup fastcgi-mono-server4 /applications=/:$(CURDIR) /socket=tcp:127.0.0.1:$(FCGI_PORT) > $(RUN)/fastcgi.log 2>&1 & echo $$! > $(RUN)/fastcgi.pid

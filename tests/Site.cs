@@ -14,6 +14,8 @@ public class Site
     static readonly string Root = "http://127.0.0.1:" + (Environment.GetEnvironmentVariable("WEB_PORT") ?? "8080");
     static readonly string Pg = (Environment.GetEnvironmentVariable("PG_CONNECTION")
         ?? "Host=127.0.0.1;Port=5432;Username=backoffice;Password=backoffice;Database=backoffice") + ";Search Path=dbo";
+    /// <summary>The site's folder: the repository's root.</summary>
+    public static readonly string Folder = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../.."));
     readonly HttpClient http = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() }) { Timeout = TimeSpan.FromSeconds(60) };
     string page;
     public string Html;

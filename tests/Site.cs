@@ -103,7 +103,8 @@ public class Site
         foreach (var f in Fields(changes, button)) body.Add(new StringContent(f.Value), f.Key);
         var file = new ByteArrayContent(System.Text.Encoding.ASCII.GetBytes(content ?? ""));
         file.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
-        body.Add(file, fileField, content == null ? "" : "upload.txt");
+        file.Headers.ContentDisposition = new ContentDispositionHeaderValue("form-data") { Name = "\"" + fileField + "\"", FileName = content == null ? "\"\"" : "upload.txt" };
+        body.Add(file);
         return Read(http.PostAsync(Root + page, body).Result);
     }
 

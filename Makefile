@@ -10,8 +10,7 @@ CSV_SQL ?= /var/tmp/backoffice-csv
 RUN := $(CURDIR)/run
 MCS := mcs -nologo -debug -nowarn:108,109,168,169,219,414,618,649
 REFS := -r:System.Web.dll -r:System.Data.dll -r:System.Configuration.dll -r:System.Web.Extensions.dll -r:System.Drawing.dll
-# management_frontendexports_ODIN calls members it does not hold yet: left out until its own issue.
-SRC := $(filter-out src/management_frontendexports_ODIN.aspx.cs,$(wildcard src/*.cs))
+SRC := $(wildcard src/*.cs)
 
 all: bin/BackOffice.dll bin/sqlserver/SqlServer.dll
 

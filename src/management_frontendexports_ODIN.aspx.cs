@@ -9,22 +9,23 @@ using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.IO;
 using System.Data.SqlClient;
-using DevExpress.Data;
-using DevExpress.Data.Filtering;
 using DevExpress.Web;
 
 using System.Data.SqlClient;
 using System.Data.SqlTypes;
 using DevExpress.Web.ASPxClasses;
 
-using BusinessLogicLayer;
-using ERDLL;
-using iTextSharp.text;
-using iTextSharp.text.pdf;
 using System.Drawing.Imaging;
 
 public partial class management_frontendexports_ODIN : System.Web.UI.Page, System.Web.UI.ICallbackEventHandler
 {
+    DataSet ds;
+    string savefilepath;
+    string path;
+    string ReportType;
+    string data;
+    DBEngine oDBEngine = new DBEngine(string.Empty);
+
     #region Page_Load
 
     protected void GnrcCallBackPanel_Callback(object source, DevExpress.Web.ASPxClasses.CallbackEventArgsBase e)
@@ -735,7 +736,7 @@ public partial class management_frontendexports_ODIN : System.Web.UI.Page, Syste
     /// Uses the DataSet kept in ViewState. Table 1 holds the limit rows and table 2 row 0 holds the
     /// file name fields, so table 0 is not read here.
     /// </summary>
-    private void fn_RMSLimit()
+    private void fn_RMSLimitForTAW(string TAWType)
     {
         ds = (DataSet)ViewState["dataset"];
         if (ds.Tables[1].Rows.Count > 0)
@@ -813,4 +814,186 @@ public partial class management_frontendexports_ODIN : System.Web.UI.Page, Syste
     }
     #endregion
 
+
+    #region Fetch, writers and downloads
+
+    /// <summary>
+    /// Loads the tables of Export_FrontEnd for the chosen format, export type, date and selection
+    /// into ds, for fn_selection on a later postback (session) and for the limit writer in this
+    /// request (ViewState).
+    /// </summary>
+    private void procedure()
+    {
+        string[] key = new string[11];
+        string[] status = new string[11];
+        string[] val = new string[11];
+        string bygroup = ddlGroup.SelectedItem.Text;
+        key[0] = "SelectedGroupBy";
+        key[1] = "SelectedGroupType";
+        key[2] = "SelectedBranch";
+        key[3] = "SelectedSegments";
+        key[4] = "SelectedClient";
+        key[5] = "FinYear";
+        key[6] = "CompanyID";
+        key[7] = "Format";
+        key[8] = "ExportType";
+        key[9] = "TAWType";
+        key[10] = "ExportDate";
+        for (int i = 0; i < 10; i++)
+            status[i] = "V";
+        status[10] = "D";
+        val[0] = bygroup;
+        val[1] = bygroup == "Group" ? (rdddlgrouptypeAll.Checked ? "ALL" : HiddenField_Group.Value) : "";
+        val[2] = bygroup == "Group" ? "" : (rdbranchAll.Checked ? "ALL" : HiddenField_Branch.Value);
+        val[3] = rdbSegmentAll.Checked ? "ALL" : HiddenField_Segment.Value;
+        val[4] = rdbClientALL.Checked ? "ALL" : HiddenField_Client.Value;
+        val[5] = Session["LastFinYear"].ToString();
+        val[6] = Session["LastCompany"].ToString();
+        val[7] = DDLformat.SelectedItem.Value;
+        val[8] = DDLexport.SelectedItem.Value;
+        val[9] = HiddenField_WhichTAWType.Value;
+        val[10] = dtdate.Value.ToString();
+        ds = SQLProcedures.SelectProcedureArrDS("Export_FrontEnd", key, status, val);
+        Session["dsFetch"] = ds;
+        ViewState["dataset"] = ds;
+    }
+
+    private void fn_Holdingwthcollateral()
+    {
+        WriteExport("HOLDING", "HOLDINGCOLLATERAL", "|");
+    }
+
+    private void fn_T1Holding()
+    {
+        WriteExport("HOLDING", "T1HOLDING", "|");
+    }
+
+    private void fn_CLIENTSEGMENT()
+    {
+        WriteExport("UCI", "CLIENTSEGMENT", ",");
+    }
+
+    private void fn_CLIENTPRODUCT()
+    {
+        WriteExport("UCI", "CLIENTPRODUCT", ",");
+    }
+
+    private void fn_NeatClientMaster()
+    {
+        WriteExport("UCI", "CLIENTMASTER", ",");
+    }
+
+    private void Export_ODINProtactorFile()
+    {
+        WriteExport("UCI", "PROTECTOR", "|");
+    }
+
+    /// <summary>
+    /// Writes table 0 of Session["dsFetch"] to ExportFiles/folder/filename_date.txt, a line a row
+    /// with its fields joined by separator (a null field empty), records it and sends it; table 1,
+    /// row 0 holds filename, date and record.
+    /// </summary>
+    private void WriteExport(string folder, string fileType, string separator)
+    {
+        ds = (DataSet)Session["dsFetch"];
+        if (ds.Tables[0].Rows.Count == 0)
+        {
+            ScriptManager.RegisterStartupScript(this, this.GetType(), "norecord", "norecord();", true);
+            return;
+        }
+        DataRow file = ds.Tables[1].Rows[0];
+        savefilepath = "ExportFiles/" + folder + "/" + file["filename"].ToString() + '_' + file["date"].ToString();
+        path = Server.MapPath("../" + savefilepath) + ".txt";
+        Directory.CreateDirectory(Path.GetDirectoryName(path));
+        using (StreamWriter outputFile = new StreamWriter(path, false))
+            foreach (DataRow Row in ds.Tables[0].Rows)
+                outputFile.WriteLine(string.Join(separator, Array.ConvertAll(Row.ItemArray, Convert.ToString)));
+        using (SqlConnection con = new SqlConnection(ConfigurationManager.AppSettings["DBConnectionDefault"]))
+        using (SqlCommand cmd = new SqlCommand("[sp_Insert_ExportFiles]", con))
+        {
+            con.Open();
+            cmd.CommandType = CommandType.StoredProcedure;
+            cmd.Parameters.AddWithValue("@segid", Convert.ToInt32(Session["usersegid"].ToString()));
+            cmd.Parameters.AddWithValue("@file_type", fileType);
+            cmd.Parameters.AddWithValue("@file_name", file["filename"].ToString());
+            cmd.Parameters.AddWithValue("@userid", Session["userid"]);
+            cmd.Parameters.AddWithValue("@batch_number", file["record"].ToString());
+            cmd.Parameters.AddWithValue("@file_path", savefilepath);
+            cmd.ExecuteNonQuery();
+        }
+        fn();
+    }
+
+    /// <summary>
+    /// "FileMaxNumberforodin": the next manual position batch number of the segment;
+    /// "GetFileNameforodin": the file name of batch value.
+    /// </summary>
+    private string GetFileDetail(string kind, string value)
+    {
+        if (kind == "GetFileNameforodin")
+            return "MANUAL_POSITION_" + oDBEngine.GetDate().ToString("yyyyMMdd") + "_" + value + ".csv";
+        using (SqlConnection con = new SqlConnection(ConfigurationManager.AppSettings["DBConnectionDefault"]))
+        using (SqlCommand cmd = new SqlCommand("select isnull(max(ExportFiles_BatchNumber), 0) + 1 from Trans_ExportFiles where ExportFiles_Type = 'MANUAL_POSITION' and ExportFiles_Segment = @segment", con))
+        {
+            cmd.Parameters.AddWithValue("@segment", Convert.ToInt32(Session["UserSegID"].ToString()));
+            con.Open();
+            return cmd.ExecuteScalar().ToString();
+        }
+    }
+
+    /// <summary>Writes the column names, then a line a row, comma-separated, creating the folder.</summary>
+    private void CreateCSVFile(DataTable table, string filePath)
+    {
+        Directory.CreateDirectory(Path.GetDirectoryName(filePath));
+        using (StreamWriter writer = new StreamWriter(filePath, false))
+        {
+            string[] names = new string[table.Columns.Count];
+            for (int i = 0; i < names.Length; i++)
+                names[i] = table.Columns[i].ColumnName;
+            writer.WriteLine(string.Join(",", names));
+            foreach (DataRow row in table.Rows)
+                writer.WriteLine(string.Join(",", Array.ConvertAll(row.ItemArray, Convert.ToString)));
+        }
+    }
+
+    /// <summary>Sends the file at the full path as a download, as fn() does, and ends the response.</summary>
+    private void Download(string filePath)
+    {
+        FileInfo objFile = new FileInfo(filePath);
+        if (objFile.Exists)
+        {
+            Response.Clear();
+            Response.AddHeader("Content-Disposition", "attachment;filename=" + objFile.Name);
+            Response.AddHeader("Content-Length", objFile.Length.ToString());
+            Response.ContentType = "application/octet-stream";
+            Response.Flush();
+            Response.WriteFile(objFile.FullName);
+            Response.End();
+        }
+    }
+
+    /// <summary>
+    /// The selection: "Kind~id;name,id;name". Clients come back quoted ("Clients~'CL01','CL02'"),
+    /// the other kinds as their ids ("Group~3,5").
+    /// </summary>
+    void ICallbackEventHandler.RaiseCallbackEvent(string eventArgument)
+    {
+        string[] kind = eventArgument.Split('~');
+        string[] items = kind[1].Split(',');
+        string list = "";
+        for (int i = 0; i < items.Length; i++)
+        {
+            string id = items[i].Split(';')[0];
+            if (kind[0] == "Clients")
+                id = "'" + id.Split('-')[0] + "'";
+            list += (i == 0 ? "" : ",") + id;
+        }
+        data = kind[0] + "~" + list;
+    }
+
+    string ICallbackEventHandler.GetCallbackResult()
+    {
+        return data;
+    }
+    #endregion
 }

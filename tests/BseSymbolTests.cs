@@ -14,6 +14,8 @@ public class BseSymbolTests
     public void UploadUpdatesKnownProductsListsTheUnmatchedAndDeletesBothCopies()
     {
         Site.Sql("delete from Config_GlobalSettings");
+        string[] Copies() => Directory.GetFiles(Path.Combine(Site.Folder, "UploadFiles")).Concat(Directory.GetFiles("/var/tmp/backoffice-csv")).ToArray();
+        var before = Copies();
         var html = Upload();
         Assert.Contains("alert('2 product(s) updated with their BSE scrip code.')", html);
         Assert.Contains("HideShowGrid('1')", html);
@@ -21,8 +23,7 @@ public class BseSymbolTests
         Assert.DoesNotContain("500001</td>", html);
         Assert.Equal(new object[] { "500001", "ALPHA", 1 }, Site.Rows("select Products_BseScripCode, Products_BseSymbol, Products_ModifyUser from Master_Products where Products_Name = 'Alpha'")[0]);
         Assert.Equal("500002", Site.Scalar("select Products_BseScripCode from Master_Products where Products_Name = 'Beta'"));
-        Assert.Empty(Directory.GetFiles(Path.Combine(Site.Folder, "UploadFiles")));
-        Assert.Empty(Directory.GetFiles("/var/tmp/backoffice-csv"));
+        Assert.Equal(before, Copies());
     }
 
     [Fact]

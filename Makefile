@@ -39,10 +39,8 @@ start: all
 	@echo "Sign in at http://127.0.0.1:$(WEB_PORT)/stubs/login.aspx"
 
 stop:
-	-[ -f $(RUN)/httpd.pid ] && kill $$(cat $(RUN)/httpd.pid)
-	-[ -f $(RUN)/fastcgi.pid ] && kill $$(cat $(RUN)/fastcgi.pid)
-	-[ -f $(RUN)/sqlserver.pid ] && kill $$(cat $(RUN)/sqlserver.pid)
-	-[ -f $(RUN)/pg-started ] && kill $$(head -1 /var/lib/postgresql/15/main/postmaster.pid)
+	@for p in httpd fastcgi sqlserver; do if [ -f $(RUN)/$$p.pid ]; then kill $$(cat $(RUN)/$$p.pid) || true; fi; done
+	@if [ -f $(RUN)/pg-started ]; then kill $$(head -1 /var/lib/postgresql/15/main/postmaster.pid) || true; fi
 	rm -f $(RUN)/*.pid $(RUN)/pg-started
 
 test: all

@@ -72,9 +72,9 @@ public class SbcTests
     {
         var site = new Site();
         site.Get("/management/SBCfee.aspx?id=ADD");
-        string list = "<option value=\"CL01\">Client One</option><option value=\"CL02\">Client Two</option>";
+        string list = "<option value=\"\" selected=\"selected\"></option><option value=\"CL01\">Client One</option><option value=\"CL02\">Client Two</option>";
         Assert.Equal(list, site.Callback("ddlrsubacc", "SYSTM00002"));
         Assert.Equal(list, site.Callback("ddlunrsubacc", "SYSTM00002"));
-        Assert.Equal("", site.Callback("ddlunrsubacc", "SYSTM00001"));
+        Assert.Equal("<option value=\"\" selected=\"selected\"></option>", site.Callback("ddlunrsubacc", "SYSTM00001"));
     }
 }

@@ -135,6 +135,8 @@ namespace DevExpress.Web.ASPxEditors
 
         protected override void RenderContents(HtmlTextWriter writer)
         {
+            // With no item chosen the box shows empty, as the control does, and posts no choice.
+            if (SelectedItem == null) writer.Write("<option value=\"\" selected=\"selected\"></option>");
             foreach (ListItem item in Items)
                 writer.Write("<option value=\"" + System.Web.HttpUtility.HtmlAttributeEncode(item.Value) + "\"" + (item.Selected ? " selected=\"selected\"" : "") + ">"
                     + System.Web.HttpUtility.HtmlEncode(item.Text) + "</option>");
@@ -143,7 +145,7 @@ namespace DevExpress.Web.ASPxEditors
         bool IPostBackDataHandler.LoadPostData(string postDataKey, System.Collections.Specialized.NameValueCollection postCollection)
         {
             string posted = postCollection[postDataKey];
-            if (posted == null) return false;
+            if (string.IsNullOrEmpty(posted)) return false;
             Choose(posted);
             return false;
         }

@@ -62,7 +62,7 @@ begin
     from bse_scrips s where p.Products_ISIN = s.ISIN;
     get diagnostics updated = row_count;
     open message for select updated || ' product(s) updated with their BSE scrip code.' as Message;
-    open unmatched for select s.ScripCode, s.ScripId, s.ScripName, s.ISIN from bse_scrips s
+    open unmatched for select s.ScripCode as "Scrip Code", s.ScripId as "Scrip Id", s.ScripName as "Scrip Name", s.ISIN as "ISIN" from bse_scrips s
         where not exists (select 1 from Master_Products p where p.Products_ISIN = s.ISIN) order by s.ScripCode;
 end $$;
 

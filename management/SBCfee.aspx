@@ -19,8 +19,8 @@
         function ALERT(s) { alert('An SBC fee for this date already exists.'); }
         function ReceiveServerData(rv) {
             var part = rv.split('~');
-            if (part[0] == 'AccRel') { if (part[1] == 'Y') { displaysubclient(); ddlrsubacc.PerformCallback(document.getElementById('ddlrmainacc').value); } else displaysubclientnot(); }
-            if (part[0] == 'AccUnRel') { if (part[1] == 'Y') { displaytax(); ddlunrsubacc.PerformCallback(document.getElementById('ddlunracc').value); } else displaytaxnot(); }
+            if (part[0] == 'AccRel') { if (part[1] == 'Y') { displaysubclient(); setTimeout(function () { ddlrsubacc.PerformCallback(document.getElementById('ddlrmainacc').value); }); } else displaysubclientnot(); }
+            if (part[0] == 'AccUnRel') { if (part[1] == 'Y') { displaytax(); setTimeout(function () { ddlunrsubacc.PerformCallback(document.getElementById('ddlunracc').value); }); } else displaytaxnot(); }
             if (part[0] == 'Segment' && part[1] == 'N') alert('The company has no exchange segment.');
         }
     </script>

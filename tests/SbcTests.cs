@@ -2,9 +2,18 @@ public class SbcTests
 {
     const string Zz = "usersegid=3";
 
-    static int Row(string date, string mainAccount, string subAccount) => (int)Site.Scalar(@"insert into Config_SBC (SBC_CompanyID, SBC_ExchangeSegmentID,
-        SBC_ChargeGroupID, SBC_DateFrom, SBC_Rate, SBC_STApplicable, SBC_ApplicableFor, SBC_GnAcCode, SBC_SbAcCode, SBC_GnAcCodeST, SBC_SbAcCodeST,
-        SBC_CreateUser, SBC_RateOPT) values ('COR0000001', '3', 'CG01', $1::date, 0.5, 'Yes', 'All', $2, $3, $2, $3, 1, 0.7) returning SBC_ID", date, mainAccount, subAccount);
+    static int Row(string date, string mainAccount, string subAccount, string mainAccountST, string subAccountST) => (int)Site.Scalar(@"insert into Config_SBC (
+        SBC_CompanyID, SBC_ExchangeSegmentID, SBC_ChargeGroupID, SBC_DateFrom, SBC_Rate, SBC_STApplicable, SBC_ApplicableFor, SBC_GnAcCode, SBC_SbAcCode,
+        SBC_GnAcCodeST, SBC_SbAcCodeST, SBC_CreateUser, SBC_RateOPT) values ('COR0000001', '3', 'CG01', $1::date, 0.5, 'Yes', 'All', $2, $3, $4, $5, 1, 0.7)
+        returning SBC_ID", date, mainAccount, subAccount, mainAccountST, subAccountST);
+
+    /// <summary>A second main account with sub-accounts, beside SYSTM00002's CL01 and CL02.</summary>
+    static void TaxAccount()
+    {
+        Site.Sql("insert into Master_MainAccount values ('SYSTM00003', 'Service Tax Payable', 'Custom') on conflict do nothing");
+        Site.Sql("delete from Master_SubAccount where SubAccount_MainAcReferenceID = 'SYSTM00003'");
+        Site.Sql("insert into Master_SubAccount values ('SYSTM00003', 'ST01', 'Tax One')");
+    }
 
     [Fact]
     public void AddFormShowsCompanySegmentTodayNoAllAndTheZzCells()
@@ -30,9 +39,13 @@ public class SbcTests
         Site.Sql("delete from Config_SBC where SBC_DateFrom = '2030-05-01'");
         var site = new Site(Zz, "userlastsegment=3");
         site.Get("/management/SBCfee.aspx?id=ADD");
+        fee["ddlrmainacc"] = "SYSTM00002";
+        Assert.Equal("AccRel~Y", site.Callback("__Page", "AccRel~SYSTM00002", fee));
+        fee["ddlrsubacc$Items"] = site.Callback("ddlrsubacc", "SYSTM00002", fee);
+        fee["ddlrsubacc"] = "CL02";
         site.Post(fee, "btnSave");
-        Assert.Equal(new object[] { "COR0000001", "3", 0.3m, 0m, "No", "All", 1 }, Site.Rows(@"select SBC_CompanyID, SBC_ExchangeSegmentID, SBC_Rate,
-            SBC_RateOPT, SBC_STApplicable, SBC_ApplicableFor, SBC_CreateUser from Config_SBC where SBC_DateFrom = '2030-05-01'")[0]);
+        Assert.Equal(new object[] { "COR0000001", "3", 0.3m, 0m, "No", "All", "SYSTM00002", "CL02", 1 }, Site.Rows(@"select SBC_CompanyID, SBC_ExchangeSegmentID,
+            SBC_Rate, SBC_RateOPT, SBC_STApplicable, SBC_ApplicableFor, SBC_GnAcCode, SBC_SbAcCode, SBC_CreateUser from Config_SBC where SBC_DateFrom = '2030-05-01'")[0]);
 
         site.Get("/management/SBCfee.aspx?id=ADD");
         Assert.Contains("ALERT('')", site.Post(fee, "btnSave"));
@@ -42,19 +55,26 @@ public class SbcTests
     [Fact]
     public void EditFormShowsTheRowAndSavingLogsTheOldRowThenUpdates()
     {
-        int id = Row("2030-05-02", "SYSTM00002", "CL02");
+        TaxAccount();
+        int id = Row("2030-05-02", "SYSTM00002", "CL02", "SYSTM00003", "ST01");
         var site = new Site(Zz);
         var html = site.Get("/management/SBCfee.aspx?id=" + id);
         Assert.Contains("value=\"02-05-2030\" name=\"Dateedit\"", html);
         Assert.Contains("value=\"0.5000\" name=\"txtrate\"", html);
         Assert.Contains("value=\"0.7000\" name=\"txtrate1\"", html);
         Assert.Contains("value=\"Retail[CG01]\"", html);
-        Assert.Matches("id=\"ddlrsubacc\".*<option value=\"CL01\">Client One</option><option value=\"CL02\" selected=\"selected\">", html);
-        Assert.Matches("id=\"ddlunrsubacc\".*<option value=\"CL01\">Client One</option><option value=\"CL02\" selected=\"selected\">", html);
+        Assert.Contains("id=\"ddlrsubacc\" name=\"ddlrsubacc\"><option value=\"CL01\">Client One</option><option value=\"CL02\" selected=\"selected\">Client Two</option></select>", html);
+        Assert.Contains("id=\"ddlunrsubacc\" name=\"ddlunrsubacc\"><option value=\"ST01\" selected=\"selected\">Tax One</option></select>", html);
 
-        site.Post(new() { ["txtrate"] = "0.4", ["ddlrsubacc"] = "CL01" }, "btnSave");
-        Assert.Equal(new object[] { 0.4m, "CL01", 1 }, Site.Rows("select SBC_Rate, SBC_SbAcCode, SBC_ModifyUser from Config_SBC where SBC_ID = $1", id)[0]);
-        Assert.Equal(new object[] { 0.5m, "CL02", 0.7m, "U" }, Site.Rows("select SBC_Rate, SBC_SbAcCode, SBC_RateOPT, SBC_Status from Config_SBC_Log where SBC_ID = $1", id)[0]);
+        // The service tax account moves to SYSTM00002, its sub-account picked from the list its callback loaded.
+        var edit = new Dictionary<string, string> { ["txtrate"] = "0.4", ["ddlrsubacc"] = "CL01", ["ddlunracc"] = "SYSTM00002" };
+        edit["ddlunrsubacc$Items"] = site.Callback("ddlunrsubacc", "SYSTM00002", edit);
+        edit["ddlunrsubacc"] = "CL02";
+        site.Post(edit, "btnSave");
+        Assert.Equal(new object[] { 0.4m, "SYSTM00002", "CL01", "SYSTM00002", "CL02", 1 }, Site.Rows(@"select SBC_Rate, SBC_GnAcCode, SBC_SbAcCode, SBC_GnAcCodeST,
+            SBC_SbAcCodeST, SBC_ModifyUser from Config_SBC where SBC_ID = $1", id)[0]);
+        Assert.Equal(new object[] { 0.5m, "CL02", "SYSTM00003", "ST01", 0.7m, "U" }, Site.Rows(@"select SBC_Rate, SBC_SbAcCode, SBC_GnAcCodeST, SBC_SbAcCodeST,
+            SBC_RateOPT, SBC_Status from Config_SBC_Log where SBC_ID = $1", id)[0]);
     }
 
     [Fact]
@@ -72,9 +92,9 @@ public class SbcTests
     {
         var site = new Site();
         site.Get("/management/SBCfee.aspx?id=ADD");
-        string list = "<option value=\"\" selected=\"selected\"></option><option value=\"CL01\">Client One</option><option value=\"CL02\">Client Two</option>";
+        string list = "[[\"Client One\",\"CL01\",false],[\"Client Two\",\"CL02\",false]]";
         Assert.Equal(list, site.Callback("ddlrsubacc", "SYSTM00002"));
         Assert.Equal(list, site.Callback("ddlunrsubacc", "SYSTM00002"));
-        Assert.Equal("<option value=\"\" selected=\"selected\"></option>", site.Callback("ddlunrsubacc", "SYSTM00001"));
+        Assert.Equal("[]", site.Callback("ddlunrsubacc", "SYSTM00001"));
     }
 }

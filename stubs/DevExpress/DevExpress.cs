@@ -4,7 +4,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Web.Script.Serialization;
 using System.Web.UI;
 using System.Web.UI.WebControls;
@@ -80,10 +79,26 @@ namespace DevExpress.Web.ASPxEditors
     /// <summary>
     /// A drop-down list whose Value or Text may be set before its items are bound; the choice is
     /// applied once they are. ClientEnabled false shows it disabled, and it keeps its value.
+    /// The items an explicit DataBind loaded stay for the rest of the request, though its data
+    /// source changes afterwards. A callback answers the items as [text, value, selected]; the
+    /// client shows them and posts them back in the hidden "$Items" field, so that they are the
+    /// items of the next postback.
     /// </summary>
     public class ASPxComboBox : ListControl, IPostBackDataHandler, ICallbackEventHandler
     {
         public event CallbackEventHandlerBase Callback;
+        bool dataBound;
+
+        public override void DataBind()
+        {
+            base.DataBind();
+            dataBound = true;
+        }
+
+        protected override void OnDataSourceViewChanged(object sender, EventArgs e)
+        {
+            if (!dataBound) base.OnDataSourceViewChanged(sender, e);
+        }
 
         public bool ClientEnabled
         {
@@ -121,7 +136,10 @@ namespace DevExpress.Web.ASPxEditors
         protected override void OnPreRender(EventArgs e)
         {
             base.OnPreRender(e);
-            ClientObject.Register(this, "function(o, r){ document.getElementById('" + ClientID + "').innerHTML = r; }");
+            ClientObject.Register(this, "function(o, r){ var s = document.getElementById('" + ClientID + "'), items = JSON.parse(r);"
+                + " s.options.length = 0; if (!items.some(function(i){ return i[2]; })) s.add(new Option('', '', true, true));"
+                + " items.forEach(function(i){ s.add(new Option(i[0], i[1], i[2], i[2])); });"
+                + " document.getElementById('" + ClientID + "_Items').value = r; }");
         }
 
         protected override void Render(HtmlTextWriter writer)
@@ -130,7 +148,7 @@ namespace DevExpress.Web.ASPxEditors
             if (Attributes.Count > 0) Attributes.Render(writer);
             writer.Write(">");
             RenderContents(writer);
-            writer.Write("</select>");
+            writer.Write("</select><input type=\"hidden\" id=\"" + ClientID + "_Items\" name=\"" + UniqueID + "$Items\" />");
         }
 
         protected override void RenderContents(HtmlTextWriter writer)
@@ -144,6 +162,13 @@ namespace DevExpress.Web.ASPxEditors
 
         bool IPostBackDataHandler.LoadPostData(string postDataKey, System.Collections.Specialized.NameValueCollection postCollection)
         {
+            string items = postCollection[postDataKey + "$Items"];
+            if (!string.IsNullOrEmpty(items))
+            {
+                Items.Clear();
+                foreach (object[] item in new JavaScriptSerializer().Deserialize<object[][]>(items))
+                    Items.Add(new ListItem((string)item[0], (string)item[1]));
+            }
             string posted = postCollection[postDataKey];
             if (string.IsNullOrEmpty(posted)) return false;
             Choose(posted);
@@ -165,9 +190,9 @@ namespace DevExpress.Web.ASPxEditors
 
         string ICallbackEventHandler.GetCallbackResult()
         {
-            var text = new StringWriter();
-            RenderContents(new HtmlTextWriter(text));
-            return text.ToString();
+            var items = new List<object[]>();
+            foreach (ListItem item in Items) items.Add(new object[] { item.Text, item.Value, item.Selected });
+            return new JavaScriptSerializer().Serialize(items);
         }
     }
 }

@@ -91,7 +91,7 @@ begin
         to_date(TransactionDate, 'DD/MM/YYYY'), EnteredBy, EntryUserRole
     from nsdl_lines l where exists (select 1 from Master_NsdlClients c where c.nc_DpId = DpId and c.nc_ClientId = l.ClientId);
     get diagnostics InsertedRecords = row_count;
-    open rejected for select l.line as RejectedLine, 'Client ' || l.ClientId || ' is not a client of ' || DpId as Reason
+    open rejected for select l.line as "RejectedLine", 'Client ' || l.ClientId || ' is not a client of ' || DpId as "Reason"
         from nsdl_lines l where not exists (select 1 from Master_NsdlClients c where c.nc_DpId = DpId and c.nc_ClientId = l.ClientId);
 end $$;
 

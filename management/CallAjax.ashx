@@ -6,7 +6,7 @@ using System.Web;
 
 /// <summary>
 /// The answer behind CallAjax(this,'GroupHrchyCH',event): the charge groups of type 2 whose name
-/// or code begins with q, one "Name[Code]~Code" a line.
+/// or code begins with q, regardless of case, one "Name[Code]~Code" a line.
 /// </summary>
 public class CallAjax : IHttpHandler, System.Web.SessionState.IRequiresSessionState
 {
@@ -18,7 +18,7 @@ public class CallAjax : IHttpHandler, System.Web.SessionState.IRequiresSessionSt
         if (context.Session["userid"] == null || context.Request.QueryString["key"] != "GroupHrchyCH") return;
         using (SqlConnection con = new SqlConnection(System.Configuration.ConfigurationManager.AppSettings["DBConnectionDefault"]))
         using (SqlCommand cmd = new SqlCommand("select (isnull(ChargeGroup_Name,''))+'[' + ChargeGroup_Code+']' as d, ChargeGroup_Code from Master_ChargeGroup"
-            + " where ChargeGroup_Type='2' and (ChargeGroup_Name like @q or ChargeGroup_Code like @q) order by ChargeGroup_Name", con))
+            + " where ChargeGroup_Type='2' and (upper(ChargeGroup_Name) like upper(@q) or upper(ChargeGroup_Code) like upper(@q)) order by ChargeGroup_Name", con))
         {
             cmd.Parameters.AddWithValue("@q", (context.Request.QueryString["q"] ?? "") + "%");
             con.Open();

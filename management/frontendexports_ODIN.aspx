@@ -45,7 +45,7 @@
             <asp:ListItem Value="11">Manual position</asp:ListItem></asp:DropDownList></td></tr>
         <tr><td>Date</td><td><dxe:ASPxDateEdit ID="dtdate" runat="server" EditFormatString="dd-MM-yyyy" /></td></tr>
         <tr><td>Group by</td><td><asp:DropDownList ID="ddlGroup" runat="server"><asp:ListItem Value="0">Branch</asp:ListItem><asp:ListItem Value="1">Group</asp:ListItem><asp:ListItem Value="2">Branch Group</asp:ListItem></asp:DropDownList>
-            <asp:DropDownList ID="ddlgrouptype" runat="server"><asp:ListItem Value="0">Select GroupType</asp:ListItem><asp:ListItem>Family</asp:ListItem><asp:ListItem>Dealer</asp:ListItem></asp:DropDownList></td></tr>
+            <asp:DropDownList ID="ddlgrouptype" runat="server" DataSourceID="GroupTypes" DataTextField="gpm_Type" DataValueField="gpm_Type" AppendDataBoundItems="true"><asp:ListItem Value="0">Select GroupType</asp:ListItem></asp:DropDownList></td></tr>
         <tr><td>Branches / groups</td><td><asp:RadioButton ID="rdbranchAll" runat="server" GroupName="branch" Checked="true" Text="All branches" /> <input type="radio" name="branch" value="selected" />Selected
             <asp:RadioButton ID="rdddlgrouptypeAll" runat="server" GroupName="group" Checked="true" Text="All groups" /> <input type="radio" name="group" value="selected" />Selected</td></tr>
         <tr><td>Segments</td><td><asp:RadioButton ID="rdbSegmentAll" runat="server" GroupName="segment" Checked="true" Text="All" /> <input type="radio" name="segment" value="selected" />Selected</td></tr>
@@ -58,6 +58,7 @@
     <asp:HiddenField ID="HiddenField_Segment" runat="server" /><asp:HiddenField ID="HiddenField_Client" runat="server" />
     <asp:HiddenField ID="HiddenField_Group" runat="server" /><asp:HiddenField ID="HiddenField_Branch" runat="server" />
     <asp:HiddenField ID="HiddenField_BranchGroup" runat="server" /><asp:HiddenField ID="HiddenField_WhichTAWType" runat="server" />
+    <asp:SqlDataSource ID="GroupTypes" runat="server" ConnectionString="<%$ AppSettings:DBConnectionDefault %>" SelectCommand="select distinct gpm_Type from tbl_master_groupmaster order by gpm_Type" />
     <input type="button" value="Show" onclick="Show();" />
     <asp:Button ID="btn_show" runat="server" OnClick="btn_show_Click" style="display:none" />
     </form>

@@ -844,7 +844,7 @@ public partial class management_frontendexports_ODIN : System.Web.UI.Page, Syste
         status[10] = "D";
         val[0] = bygroup;
         val[1] = bygroup == "Group" ? (rdddlgrouptypeAll.Checked ? "ALL" : HiddenField_Group.Value) : "";
-        val[2] = bygroup == "Group" ? "" : (rdbranchAll.Checked ? "ALL" : HiddenField_Branch.Value);
+        val[2] = bygroup == "Group" ? "" : (rdbranchAll.Checked ? "ALL" : bygroup == "Branch Group" ? HiddenField_BranchGroup.Value : HiddenField_Branch.Value);
         val[3] = rdbSegmentAll.Checked ? "ALL" : HiddenField_Segment.Value;
         val[4] = rdbClientALL.Checked ? "ALL" : HiddenField_Client.Value;
         val[5] = Session["LastFinYear"].ToString();

@@ -70,6 +70,22 @@ public class FrontEndExportTests
     }
 
     [Fact]
+    public void ExportByBranchGroupTakesThePickedBranchGroupAndGroupTypesComeFromTheGroupMaster()
+    {
+        Site.Sql("delete from tbl_master_groupmaster; insert into tbl_master_groupmaster values (4, 'Traders', 'Sector')");
+        var site = Page();
+        Assert.Matches("<option value=\"0\">Select GroupType</option>\\s*<option value=\"Sector\">Sector</option>\\s*</select>", site.Html);
+
+        var fields = Choice("ODIN", "0");
+        fields["ddlGroup"] = "2";
+        fields["branch"] = "selected";
+        fields["HiddenField_BranchGroup"] = site.Callback("__Page", "BranchGroup~3;East").Split('~')[1];
+        site.Callback("GnrcCallBackPanel", "0", fields);
+        site.Post(fields, "btn_show");
+        Written(site, "ExportFiles/UCI/UCIADD_01062030.txt", "INVCLNT", "U03|Chitra||CCCPD3333C|BR3");
+    }
+
+    [Fact]
     public void HoldingSegmentAndProductExportsWriteTheirFiles()
     {
         Written(Export("ODIN", "4"), "ExportFiles/HOLDING/HOLDCOLL_01062030.txt", "HOLDINGCOLLATERAL", "U01|INE000A01011|100.000|10.000", "U01|INE000B01012|50.000|");

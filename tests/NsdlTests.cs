@@ -58,6 +58,6 @@ public class NsdlTests
         site.Post(new(), "btnExport");
         Assert.Equal("application/vnd.ms-excel", site.Response.Content.Headers.ContentType.MediaType);
         Assert.Contains(".xls", site.DownloadName);
-        Assert.Matches("\\[IN300001\\].*Rejected Records.*" + Line("99999999").TrimEnd().Substring(40) + ".*End Records", site.Html.Replace("\n", ""));
+        Assert.Matches("\\[IN300001\\].*Rejected Records.*RejectedLine.*Reason.*" + Line("99999999").TrimEnd().Substring(40) + ".*End Records", site.Html.Replace("\n", ""));
     }
 }

@@ -66,10 +66,10 @@ public class SttTests
     }
 
     [Fact]
-    public void ChargeGroupPickListsTypeTwoGroupsByNameOrCode()
+    public void ChargeGroupPickListsTypeTwoGroupsByNameOrCodeRegardlessOfCase()
     {
         var site = new Site();
-        Assert.Equal("Retail[CG01]~CG01\n", site.Get("/management/CallAjax.ashx?key=GroupHrchyCH&q=Ret"));
-        Assert.Equal("Institutional[CG02]~CG02\nRetail[CG01]~CG01\n", site.Get("/management/CallAjax.ashx?key=GroupHrchyCH&q=CG"));
+        Assert.Equal("Retail[CG01]~CG01\n", site.Get("/management/CallAjax.ashx?key=GroupHrchyCH&q=ret"));
+        Assert.Equal("Institutional[CG02]~CG02\nRetail[CG01]~CG01\n", site.Get("/management/CallAjax.ashx?key=GroupHrchyCH&q=cg"));
     }
 }

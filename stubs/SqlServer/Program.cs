@@ -95,6 +95,14 @@ class Session
                     {
                         Error(e is PostgresException pe ? pe.MessageText : e.Message);
                         Done(type == 0x03 ? (byte)0xFE : (byte)0xFD, 0x0002, 0, 0);
+                        // Npgsql drops its connection on some errors (a file the server cannot read,
+                        // say); the session goes on with a new one, as a SQL Server session does.
+                        if (db != null && db.FullState.HasFlag(System.Data.ConnectionState.Broken))
+                        {
+                            db.Dispose();
+                            db = new NpgsqlConnection(Program.Pg);
+                            db.Open();
+                        }
                     }
                 }
                 Send();

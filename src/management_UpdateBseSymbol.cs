@@ -31,13 +31,9 @@ public class management_UpdateBseSymbol : System.Web.UI.Page
 
     protected void Page_PreInit(object sender, EventArgs e)
     {
-        // The page access check runs only on the first request, not on postbacks.
-        if (!IsPostBack)
-        {
-
-            string pageUrl = System.Web.HttpContext.Current.Request.Url.ToString();
-            oDBEngine.Call_CheckPageaccessebility(pageUrl);
-        }
+        // The page access check runs on every request, postbacks included.
+        string pageUrl = System.Web.HttpContext.Current.Request.Url.ToString();
+        oDBEngine.Call_CheckPageaccessebility(pageUrl);
     }
     protected void Page_Load(object sender, EventArgs e)
     {
@@ -108,7 +104,7 @@ public class management_UpdateBseSymbol : System.Web.UI.Page
                     {
                         FilePath = oDBEngine.GetDate().ToString("yyyyMMddHHmmss");
                         strSP = "../ExportFiles/ServerDebugging/Import_BerkeleyTrades" + FilePath + ".txt";
-                        oGenericMethod.WriteFile(oGenericStoreProcedure.PrepareExecuteSpContent(str, "Import_BerkeleyTrades"), strSP, false);
+                        oGenericMethod.WriteFile(oGenericStoreProcedure.PrepareExecuteSpContent(str, "Update_BSE_Scrips"), strSP, false);
                     }
                     // Table 0, row 0, column 0 holds the message shown to the user. Table 1 lists
                     // the products that could not be matched.
@@ -138,8 +134,9 @@ public class management_UpdateBseSymbol : System.Web.UI.Page
                 }
             }
         }
-        catch (Exception)
+        catch (Exception ex)
         {
+            this.Page.ClientScript.RegisterStartupScript(this.GetType(), "JScriptError", "<script language='javascript'>alert('Import failed: " + HttpUtility.JavaScriptStringEncode(ex.Message) + "');</script>");
         }
     }   
 

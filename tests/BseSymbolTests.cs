@@ -24,6 +24,10 @@ public class BseSymbolTests
         Assert.Equal(new object[] { "500001", "ALPHA", 1 }, Site.Rows("select Products_BseScripCode, Products_BseSymbol, Products_ModifyUser from Master_Products where Products_Name = 'Alpha'")[0]);
         Assert.Equal("500002", Site.Scalar("select Products_BseScripCode from Master_Products where Products_Name = 'Beta'"));
         Assert.Equal(before, Copies());
+
+        var site = new Site();
+        site.Get("/management/UpdateBseSymbol.aspx");
+        Assert.Contains("alert('Import failed: ", site.Upload("OFDSelectFile", null, new(), "BtnSave"));
     }
 
     [Fact]
@@ -36,6 +40,6 @@ public class BseSymbolTests
         Site.Sql("delete from Config_GlobalSettings");
         var written = Directory.GetFiles(folder).Except(before).Single();
         Assert.Matches("Import_BerkeleyTrades[0-9]{14}\\.txt$", written);
-        Assert.StartsWith("exec Import_BerkeleyTrades @Module='BSE_VAR', @FilePath='/var/tmp/backoffice-csv/", System.IO.File.ReadAllText(written));
+        Assert.StartsWith("exec Update_BSE_Scrips @Module='BSE_VAR', @FilePath='/var/tmp/backoffice-csv/", System.IO.File.ReadAllText(written));
     }
 }

@@ -11,7 +11,7 @@ public partial class management_frmOfflineBatch_Nsdl : System.Web.UI.Page
     public string[] InputName = new string[20];
     public string[] InputType = new string[20];
     public string[] InputValue = new string[20];
-    private static string path, path1, FileName;
+    private string path, path1, FileName;
     private static string s;
     private DBEngine oDbengine = new DBEngine(string.Empty);
     private DataTable dt1 = new DataTable();
@@ -125,6 +125,7 @@ public partial class management_frmOfflineBatch_Nsdl : System.Web.UI.Page
                         if (Session["usersegid"].ToString() != ClientId1)
                         {
                             this.Page.ClientScript.RegisterStartupScript(this.GetType(), "PageScript", "<script language='javascript'>alert('Sorry,You are not authorized to import this file');</script>");
+                            sr.Close();
                             return;
                         }
                     }
@@ -213,7 +214,7 @@ public partial class management_frmOfflineBatch_Nsdl : System.Web.UI.Page
         }
         catch (Exception ex)
         {
-
+            this.Page.ClientScript.RegisterStartupScript(this.GetType(), "PageScriptError", "<script language='javascript'>alert('Import failed: " + HttpUtility.JavaScriptStringEncode(ex.Message) + "');</script>");
         }
     }
 

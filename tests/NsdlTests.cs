@@ -39,6 +39,12 @@ public class NsdlTests
 
         Assert.Contains("alert('File Already Imported')", Import(File).Html);
         Assert.Equal(3L, Site.Scalar("select count(*) from Trans_NsdlOfflineBatch"));
+
+        // Two users importing at the same moment each import their own file.
+        var users = new[] { "00000043", "00000044", "00000045" }.ToDictionary(batch => batch, batch => new Site(Dp));
+        foreach (var user in users.Values) user.Get("/management/frmOfflineBatch_Nsdl.aspx");
+        Parallel.ForEach(users, user => user.Value.Upload("NSDLSelectFile", File.Replace("00000042", user.Key), new(), "BtnSave"));
+        Assert.Equal(new object[] { 12L, 4L }, Site.Rows("select count(*), count(distinct ob_BatchNo) from Trans_NsdlOfflineBatch")[0]);
     }
 
     [Fact]
@@ -47,6 +53,7 @@ public class NsdlTests
         Clients();
         Assert.Contains("alert('Selected File Cannot Be Blank!')", Import(null).Html);
         Assert.Contains("alert('Sorry,You are not authorized to import this file')", Import(File.Replace("IN300001\n", "IN300002\n")).Html);
+        Assert.Contains("alert('Import failed: ", Import("HEADER\n").Html);
         Assert.Equal(0L, Site.Scalar("select count(*) from Trans_NsdlOfflineBatch"));
     }
 

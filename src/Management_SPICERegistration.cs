@@ -351,9 +351,9 @@ public class Management_SPICERegistration : System.Web.UI.Page, ICallbackEventHa
                 {
                     for (int i = 0; i < colCount; i++)
                     {
-                        // A null value writes only a separator, even in the last column. A row (A,
-                        // null, C) becomes "A,,C" and a row (A, B, null) becomes "A,B,". Values
-                        // are written as they are, with no quoting.
+                        // A null value writes only its separator, and nothing in the last column. A
+                        // row (A, null, C) becomes "A,,C" and a row (A, B, null) becomes "A,B,".
+                        // Values are written as they are, with no quoting.
                         if (!Convert.IsDBNull(dr[i]))
                         {
                             if (i == colCount - 1)
@@ -365,7 +365,7 @@ public class Management_SPICERegistration : System.Web.UI.Page, ICallbackEventHa
                                 sw.Write(dr[i] + ",");
                             }
                         }
-                        else
+                        else if (i < colCount - 1)
                         {
                             sw.Write(",");
                         }
@@ -380,19 +380,21 @@ public class Management_SPICERegistration : System.Web.UI.Page, ICallbackEventHa
             // The export file list gets a record after the file is fully written. The batch number
             // comes from rowno.
             string strCnt = System.Configuration.ConfigurationSettings.AppSettings["DBConnectionDefault"];
-            System.Data.SqlClient.SqlConnection oDbcon = new System.Data.SqlClient.SqlConnection(strCnt);
-            oDbcon.Open();
-            System.Data.SqlClient.SqlCommand Cmd = new System.Data.SqlClient.SqlCommand("[sp_Insert_ExportFiles]", oDbcon);
-            Cmd.CommandType = System.Data.CommandType.StoredProcedure;
-            Cmd.Parameters.AddWithValue("@segid", Convert.ToInt32(Session["usersegid"].ToString()));
-            Cmd.Parameters.AddWithValue("@file_type", "Demat Batch");
-            Cmd.Parameters.AddWithValue("@file_name", ds.Tables[0].Rows[0]["filename1"].ToString());
-            Cmd.Parameters.AddWithValue("@userid", HttpContext.Current.Session["userid"]);
-            Cmd.Parameters.AddWithValue("@batch_number", ds.Tables[0].Rows[0]["rowno"].ToString());
-            Cmd.Parameters.AddWithValue("@file_path", savefilepath);
-            Cmd.CommandTimeout = 0;
-            Cmd.ExecuteNonQuery();
-            oDbcon.Close();
+            using (System.Data.SqlClient.SqlConnection oDbcon = new System.Data.SqlClient.SqlConnection(strCnt))
+            {
+                oDbcon.Open();
+                System.Data.SqlClient.SqlCommand Cmd = new System.Data.SqlClient.SqlCommand("[sp_Insert_ExportFiles]", oDbcon);
+                Cmd.CommandType = System.Data.CommandType.StoredProcedure;
+                Cmd.Parameters.AddWithValue("@segid", Convert.ToInt32(Session["usersegid"].ToString()));
+                Cmd.Parameters.AddWithValue("@file_type", "Demat Batch");
+                Cmd.Parameters.AddWithValue("@file_name", ds.Tables[0].Rows[0]["filename1"].ToString());
+                Cmd.Parameters.AddWithValue("@userid", HttpContext.Current.Session["userid"]);
+                Cmd.Parameters.AddWithValue("@batch_number", ds.Tables[0].Rows[0]["rowno"].ToString());
+                Cmd.Parameters.AddWithValue("@file_path", savefilepath);
+                Cmd.CommandTimeout = 0;
+                Cmd.ExecuteNonQuery();
+                oDbcon.Close();
+            }
             // Response.End ends the request inside this call, so code after it in the caller does
             // not run.
             filegenerate();

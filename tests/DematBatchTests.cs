@@ -4,8 +4,8 @@ public class DematBatchTests
     {
         Site.Sql(@"delete from tbl_master_contact; delete from tbl_master_contactDP; delete from tbl_master_groupmaster; delete from tbl_trans_group; delete from Trans_ExportFiles;
             insert into tbl_master_contact (cnt_internalId, cnt_firstName, cnt_lastName, cnt_branchid, cnt_pan) values
-                ('CL01', 'Asha', 'Rao', 1, 'AAAPR1111A'), ('CL02', 'Bala', null, 2, 'BBBPI2222B'), ('CL03', 'Chitra', 'Das', 3, 'CCCPD3333C'), ('EM01', 'Staff', 'One', 1, null);
-            insert into tbl_master_contactDP values ('CL01', 'IN300001', '10000001', 'Y'), ('CL02', 'IN300001', '10000002', 'N'), ('CL03', 'IN300001', '10000003', 'N');
+                ('CL01', 'Asha', 'Rao', 1, 'AAAPR1111A'), ('CL02', 'Bala', null, 2, 'BBBPI2222B'), ('CL03', 'Chitra', 'Das', 3, 'CCCPD3333C'), ('CL04', 'Dev', 'Nair', 2, null), ('EM01', 'Staff', 'One', 1, null);
+            insert into tbl_master_contactDP values ('CL01', 'IN300001', '10000001', 'Y'), ('CL02', 'IN300001', '10000002', 'N'), ('CL03', 'IN300001', '10000003', 'N'), ('CL04', 'IN300001', '10000004', 'N');
             insert into tbl_master_groupmaster values (3, 'Rao family', 'Family'), (5, 'Iyer family', 'Family'), (7, 'Desk', 'Dealer'), (9, 'Empty', 'Nobody');
             insert into tbl_trans_group values ('CL01', 3), ('CL02', 5), ('CL03', 7)");
         var site = new Site();
@@ -46,7 +46,7 @@ public class DematBatchTests
     {
         var site = Page();
         site.Post(new(), "btnGenerate");
-        Assert.Equal(new[] { "CL01,IN300001,10000001,Asha,Rao,AAAPR1111A", "CL02,IN300001,10000002,Bala,,BBBPI2222B" }, Generated(site));
+        Assert.Equal(new[] { "CL01,IN300001,10000001,Asha,Rao,AAAPR1111A", "CL02,IN300001,10000002,Bala,,BBBPI2222B", "CL04,IN300001,10000004,Dev,Nair," }, Generated(site));
     }
 
     [Fact]

@@ -480,7 +480,6 @@ public partial class management_stt : System.Web.UI.Page, System.Web.SessionStat
                 + "STTRates_GnAcCodeControl='" + rmainacc.Replace("'", "''") + "' ,"
                 + "STTRates_GnAcCodeUnrealised='" + unracc.Replace("'", "''") + "',"
                 + "STTRates_GnAcCodePro='" + proacc.Replace("'", "''") + "',"
-                + "STTRates_CreateUser=" + createuser + ","
                 + "STTRates_ModifyUser=" + lastmodifyuser + ","
                 + "STTRates_ModifyDateTime='" + modifydate + "',"
                 + "STTRates_ChargeGroupID='" + group.Replace("'", "''") + "',"
@@ -520,7 +519,7 @@ public partial class management_stt : System.Web.UI.Page, System.Web.SessionStat
                     {
                         flag = "checked";
                         Page.ClientScript.RegisterStartupScript(this.GetType(), "JScript21", "<script>ALERT('');</script>");
-                        break;
+                        return;
 
                     }
                 }
@@ -775,6 +774,8 @@ public partial class management_stt : System.Web.UI.Page, System.Web.SessionStat
             }
             catch (Exception e1)
             {
+                Page.ClientScript.RegisterStartupScript(this.GetType(), "JScript22", "<script>alert('Rate not saved: " + HttpUtility.JavaScriptStringEncode(e1.Message) + "');</script>");
+                return;
             }
         }
         // after saving the rates close this window

@@ -37,13 +37,20 @@ public class SttTests
         site.Get("/management/stt.aspx?id=ADD");
         Assert.Contains("ALERT('')", site.Post(Rate("01-04-2030", "CG01"), "btnSave"));
         Assert.Equal(1L, Site.Scalar("select count(*) from Config_STTRates where STTRates_ChargeGroupID = 'CG01' and STTRates_DateFrom = '2030-04-01'"));
+
+        var bad = Rate("03-04-2030", "CG01");
+        bad["txtdelpurchase"] = "0.1x";
+        site.Get("/management/stt.aspx?id=ADD");
+        var html = site.Post(bad, "btnSave");
+        Assert.Contains("alert('Rate not saved: ", html);
+        Assert.DoesNotContain("editwin.close()", html);
     }
 
     [Fact]
     public void EditFormShowsTheRowAndSavingLogsTheOldRowThenUpdates()
     {
         long id = Save("02-04-2030", "CG02");
-        var site = new Site();
+        var site = new Site("userid=2");
         var html = site.Get("/management/stt.aspx?id=" + id);
         Assert.Contains("value=\"02-04-2030\" name=\"Dateedit\"", html);
         Assert.Contains("value=\"0.1000\" name=\"txtdelpurchase\"", html);
@@ -52,7 +59,7 @@ public class SttTests
         Assert.Contains("<option value=\"None\" selected=\"selected\">", html);
 
         site.Post(new() { ["txtdelpurchase"] = "0.2", ["ddlcharge"] = "All" }, "btnSave");
-        Assert.Equal(new object[] { 0.2m, "All", 1 }, Site.Rows("select STTRates_RateDelBuy, STTRates_ApplicableFor, STTRates_ModifyUser from Config_STTRates where STTRates_ID = $1", (int)id)[0]);
+        Assert.Equal(new object[] { 0.2m, "All", 1, 2 }, Site.Rows("select STTRates_RateDelBuy, STTRates_ApplicableFor, STTRates_CreateUser, STTRates_ModifyUser from Config_STTRates where STTRates_ID = $1", (int)id)[0]);
         Assert.Equal(new object[] { 0.1m, "None", "U" }, Site.Rows("select STTRates_RateDelBuy, STTRates_ApplicableFor, STTRates_Status from Config_STTRates_Log where STTRates_ID = $1", (int)id)[0]);
     }
 

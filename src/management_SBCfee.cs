@@ -111,7 +111,7 @@ public class management_SBCfee : System.Web.UI.Page, System.Web.UI.ICallbackEven
         {
             string[,] comp;
             comp = oDBEngine.GetFieldValue("tbl_master_companyexchange", "exch_segmentid", " exch_internalid='" + System.Web.HttpContext.Current.Session["usersegid"].ToString() + "'", 1);
-            if (comp[0, 0] == "FO" || comp[0, 0] == "CDX")
+            if (comp[0, 0] == "ZZ")
             {
                 td_fo.Visible = true;
                 td_oldfo.Visible = true;
@@ -385,7 +385,7 @@ public class management_SBCfee : System.Web.UI.Page, System.Web.UI.ICallbackEven
             }
             string userdetail = "SBC_CompanyID='" + SqlText(ddlcmpname.SelectedItem.Value) + "',SBC_ExchangeSegmentID='" + SqlText(segment) + "',SBC_DateFrom='" + SqlText(Dateedit.Value) + "',SBC_Rate=" + taxrate
             + ",SBC_RateOPT=" + taxrate1 + ",SBC_ApplicableFor='" + SqlText(cmbcharge.SelectedItem.Value) + "',SBC_STApplicable='" + SqlText(ddltaxapp.SelectedItem.Value) + "',SBC_GnAcCode='" + SqlText(rmainacc) + "',SBC_SbAcCode='" + SqlText(reacc)
-            + "',SBC_GnAcCodeST='" + SqlText(unracc) + "',SBC_SbAcCodeST='" + SqlText(unreacc) + "',SBC_CreateUser=" + createuser + ",SBC_ModifyUser='" + SqlText(lastmodifyuser) + "',SBC_ModifyDateTime='" + SqlText(modifydate)
+            + "',SBC_GnAcCodeST='" + SqlText(unracc) + "',SBC_SbAcCodeST='" + SqlText(unreacc) + "',SBC_ModifyUser='" + SqlText(lastmodifyuser) + "',SBC_ModifyDateTime='" + SqlText(modifydate)
             + "',SBC_ChargeGroupID='" + group.Replace("'", "''") + "'";            
 
             oDBEngine.InsertDataFromAnotherTable("Config_SBC_Log(SBC_ID, SBC_CompanyID, SBC_ExchangeSegmentID, SBC_ChargeGroupID, SBC_DateFrom, SBC_DateTo, SBC_Rate, SBC_STApplicable, SBC_ApplicableFor, SBC_GnAcCode,SBC_SbAcCode,SBC_GnAcCodeST,SBC_SbAcCodeST,SBC_CreateUser,SBC_CreateDate,SBC_ModifyUser,SBC_ModifyDateTime,SBC_Status,SBC_RateOPT)", "Config_SBC", "SBC_ID, SBC_CompanyID, SBC_ExchangeSegmentID, SBC_ChargeGroupID, SBC_DateFrom, SBC_DateTo, SBC_Rate, SBC_STApplicable, SBC_ApplicableFor, SBC_GnAcCode,SBC_SbAcCode,SBC_GnAcCodeST,SBC_SbAcCodeST,SBC_CreateUser,SBC_CreateDate,SBC_ModifyUser,SBC_ModifyDateTime,'U',SBC_RateOPT", " SBC_ID='" + System.Web.HttpContext.Current.Session["KeyVal"].ToString() + "'");
@@ -408,7 +408,7 @@ public class management_SBCfee : System.Web.UI.Page, System.Web.UI.ICallbackEven
                     {
                         checkDateFrom = "checked";
                         this.Page.ClientScript.RegisterStartupScript(this.GetType(), "JScript21", "<script>ALERT('');</script>");
-                        break;
+                        return;
                     }
                 }
                 if (checkDateFrom != "checked")
@@ -471,7 +471,7 @@ public class management_SBCfee : System.Web.UI.Page, System.Web.UI.ICallbackEven
                     {
                         SaveMIS_CMD.Parameters.AddWithValue("@SBC_GnAcCodeST", "");
                     }
-                    if (ddlrsubacc.Items.Count != 0)
+                    if (ddlrsubacc.SelectedItem != null)
                     {
                         SaveMIS_CMD.Parameters.AddWithValue("@SBC_SbAcCode", ddlrsubacc.SelectedItem.Value);
                     }
@@ -479,7 +479,7 @@ public class management_SBCfee : System.Web.UI.Page, System.Web.UI.ICallbackEven
                     {
                         SaveMIS_CMD.Parameters.AddWithValue("@SBC_SbAcCode", "");
                     }
-                    if (ddlunrsubacc.Items.Count != 0)
+                    if (ddlunrsubacc.SelectedItem != null)
                     {
                         SaveMIS_CMD.Parameters.AddWithValue("@SBC_SbAcCodeST", ddlunrsubacc.SelectedItem.Value);
                     }
@@ -520,8 +520,10 @@ public class management_SBCfee : System.Web.UI.Page, System.Web.UI.ICallbackEven
                 }
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                this.Page.ClientScript.RegisterStartupScript(this.GetType(), "JScript22", "<script>alert('SBC fee not saved: " + System.Web.HttpUtility.JavaScriptStringEncode(ex.Message) + "');</script>");
+                return;
             }
         }
         this.Page.ClientScript.RegisterStartupScript(this.GetType(), "JScript2", "<script>parent.editwin.close();</script>");

@@ -50,6 +50,21 @@ public class SbcTests
         site.Get("/management/SBCfee.aspx?id=ADD");
         Assert.Contains("ALERT('')", site.Post(fee, "btnSave"));
         Assert.Equal(1L, Site.Scalar("select count(*) from Config_SBC where SBC_DateFrom = '2030-05-01'"));
+
+        // Sub-accounts listed but none picked: stored without one.
+        Site.Sql("delete from Config_SBC where SBC_DateFrom = '2030-05-03'");
+        fee["Dateedit"] = "03-05-2030";
+        fee["ddlrsubacc"] = "";
+        site.Get("/management/SBCfee.aspx?id=ADD");
+        site.Post(fee, "btnSave");
+        Assert.Equal("", Site.Scalar("select SBC_SbAcCode from Config_SBC where SBC_DateFrom = '2030-05-03'"));
+
+        fee["Dateedit"] = "04-05-2030";
+        fee["txtrate"] = "0.3x";
+        site.Get("/management/SBCfee.aspx?id=ADD");
+        var html = site.Post(fee, "btnSave");
+        Assert.Contains("alert('SBC fee not saved: ", html);
+        Assert.DoesNotContain("editwin.close()", html);
     }
 
     [Fact]

@@ -697,11 +697,10 @@ public partial class management_frontendexports_ODIN : System.Web.UI.Page, Syste
                                 outputFile.Write(Row[i] + ",");
                             }
                         }
-                        else
+                        else if (i < x - 1)
                         {
-                            // Unlike the UCI writers, a null value always writes a comma,
-                            // including in the last column. A trailing null therefore ends the
-                            // line with a comma.
+                            // As in the UCI writers, a null value writes only its comma, and
+                            // nothing in the last column.
                             outputFile.Write(",");
                         }
                     }
@@ -772,11 +771,10 @@ public partial class management_frontendexports_ODIN : System.Web.UI.Page, Syste
                                 outputFile.Write(Row[i] + "|");
                             }
                         }
-                        else
+                        else if (i < x - 1)
                         {
 
-                            // A null value writes a pipe even in the last column, so such a line
-                            // ends with "|".
+                            // A null value writes only its pipe, and nothing in the last column.
                             outputFile.Write("|");
 
                         }

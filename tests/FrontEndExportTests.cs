@@ -18,9 +18,10 @@ public class FrontEndExportTests
 
     static Dictionary<string, string> Choice(string format, string export) => new() { ["DDLformat"] = format, ["DDLexport"] = export, ["dtdate"] = "01-06-2030" };
 
-    static Site Export(string format, string export, Dictionary<string, string> more = null)
+    static Site Export(string format, string export, Dictionary<string, string> more = null, string sql = null)
     {
         var site = Page();
+        if (sql != null) Site.Sql(sql);
         var fields = Choice(format, export);
         foreach (var f in more ?? new()) fields[f.Key] = f.Value;
         Assert.Equal("{\"cpIsSpData\":\"" + export + "\"}", site.Callback("GnrcCallBackPanel", export, fields));
@@ -51,7 +52,8 @@ public class FrontEndExportTests
         Written(Export("ODIN", "0"), "ExportFiles/UCI/UCIADD_01062030.txt", "INVCLNT", "U01|Asha|Rao|AAAPR1111A|BR1", "U03|Chitra||CCCPD3333C|BR3");
         Written(Export("Odinfront", "1"), "ExportFiles/UCI/UCIMOD_01062030.txt", "INVCLNT", "U01|Asha|Rao|AAAPR1111A|BR1", "U03|Chitra||CCCPD3333C|BR3");
         Written(Export("ODIN", "2"), "ExportFiles/UCI/UCI_01062030.txt", "INVCLNT", "U01,Asha,Rao,AAAPR1111A,BR1", "U03,Chitra,,CCCPD3333C,BR3");
-        Written(Export("ODIN", "10"), "ExportFiles/UCI/INVSEG01062030_1.txt", "INVESTORSEGMENT", "U01,NSE - CM,Asha", "U01,NSE - FO,Asha");
+        Written(Export("ODIN", "10", sql: "update tbl_master_contact set cnt_firstName = null where cnt_internalId = 'CL01'"),
+            "ExportFiles/UCI/INVSEG01062030_1.txt", "INVESTORSEGMENT", "U01,NSE - CM,", "U01,NSE - FO,");
 
         var none = new Dictionary<string, string> { ["client"] = "rdbClientSelected", ["HiddenField_Client"] = "'CL09'" };
         Assert.Contains("norecord();", Export("ODIN", "0", none).Html);
@@ -98,10 +100,11 @@ public class FrontEndExportTests
     public void TawPositionLimitsAndNeatClientMaster()
     {
         var site = Page();
+        Site.Sql("insert into Trans_ClientLimit values ('CL03', 'NSE - CM', null)");
         var taw = Choice("TAW", "0");
         taw["HiddenField_WhichTAWType"] = "TAW_POS";
         site.Post(taw, "btn_show");
-        Written(site, "ExportFiles/EXPOSURE/RMSLIMIT_01062030.txt", "EXPOSURE", "U01|NSE - CM|100000.00");
+        Written(site, "ExportFiles/EXPOSURE/RMSLIMIT_01062030.txt", "EXPOSURE", "U01|NSE - CM|100000.00", "U03|NSE - CM|");
 
         Written(Export("NEAT", "0"), "ExportFiles/UCI/CLIENTMASTER_01062030.txt", "CLIENTMASTER",
             "U01,Asha,Rao,AAAPR1111A,BR1", "U02,Bala,Iyer,BBBPI2222B,", "U03,Chitra,,CCCPD3333C,BR3");

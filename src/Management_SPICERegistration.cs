@@ -393,7 +393,6 @@ public class Management_SPICERegistration : System.Web.UI.Page, ICallbackEventHa
                 Cmd.Parameters.AddWithValue("@file_path", savefilepath);
                 Cmd.CommandTimeout = 0;
                 Cmd.ExecuteNonQuery();
-                oDbcon.Close();
             }
             // Response.End ends the request inside this call, so code after it in the caller does
             // not run.

@@ -45,12 +45,7 @@ public class Management_SPICERegistration : System.Web.UI.Page, ICallbackEventHa
     DBEngine oDBEngine = new DBEngine(System.Configuration.ConfigurationManager.AppSettings["DBConnectionDefault"]);
 
     DataSet ds = new System.Data.DataSet();
-    DataTable dtgroupcontactid = new DataTable();
-    DataTable Distinctclient = new DataTable();
-    DataTable dtsp = new DataTable();
 
-
-    private string path;
     private string savefilepath;
     private string filespath;
     private string data;
@@ -69,68 +64,66 @@ public class Management_SPICERegistration : System.Web.UI.Page, ICallbackEventHa
         }
         // This is registered on every load, postbacks included, so the client CallServer function
         // exists after each render.
-        String cscriptkey = "CallServer";
-        string url = Page.ClientScript.GetCallbackEventReference(this, "arg", "ReceiveServerData", "context");
-        string script = "function CallServer(arg, context){ " + url + ";}";
-        this.Page.ClientScript.RegisterClientScriptBlock(this.GetType(), cscriptkey, script, true);
+        string callbackReference = Page.ClientScript.GetCallbackEventReference(this, "arg", "ReceiveServerData", "context");
+        string script = "function CallServer(arg, context){ " + callbackReference + ";}";
+        this.Page.ClientScript.RegisterClientScriptBlock(this.GetType(), "CallServer", script, true);
     }
 
     /// <summary>
-    /// The argument is "Kind~item,item,...". Each item must contain a ';', or Num[1] throws. For
+    /// The argument is "Kind~item,item,...". Each item must contain a ';', or idAndName[1] throws. For
     /// "Group~3;A,5;B", data becomes "Group~3,5". For Clients, each id is cut at its first '-' and
     /// quoted, so "Clients~CL01-X;N" becomes "Clients~'CL01'".
     /// </summary>
     void ICallbackEventHandler.RaiseCallbackEvent(string eventArgument)
     {
-        String TimeIntervalsend = eventArgument.ToString();
-        string[] TimeIntervalsend1 = TimeIntervalsend.Split('~');
-        string[] TimeIntervalsend2 = TimeIntervalsend1[1].Split(',');
-        string abc = "";
+        string[] kindAndItems = eventArgument.Split('~');
+        string[] items = kindAndItems[1].Split(',');
+        string ids = "";
         string gcontactid = "";
-        string[] jurisdiction;
-        for (int p = 0; p < TimeIntervalsend2.Length; p++)
+        string[] idParts;
+        for (int p = 0; p < items.Length; p++)
         {
-            if (TimeIntervalsend1[0] != "Clients")
+            if (kindAndItems[0] != "Clients")
             {
-                string[] Num = TimeIntervalsend2[p].Split(';');
-                if (abc == "")
+                string[] idAndName = items[p].Split(';');
+                if (ids == "")
                 {
-                    abc = Num[0];
-                    gcontactid = Num[0] + ";" + Num[1];
+                    ids = idAndName[0];
+                    gcontactid = idAndName[0] + ";" + idAndName[1];
                 }
                 else
                 {
-                    abc = abc + "," + Num[0];
-                    gcontactid = gcontactid + "," + Num[0] + ";" + Num[1];
+                    ids = ids + "," + idAndName[0];
+                    gcontactid = gcontactid + "," + idAndName[0] + ";" + idAndName[1];
                 }
             }
             else
             {
-                string[] Num = TimeIntervalsend2[p].Split(';');
-                jurisdiction = Num[0].Split('-');
-                if (abc == "")
+                string[] idAndName = items[p].Split(';');
+                idParts = idAndName[0].Split('-');
+                if (ids == "")
                 {
-                    abc = "'" + jurisdiction[0] + "'";
-                    gcontactid = "'" + jurisdiction[0] + "';" + Num[1];
+                    ids = "'" + idParts[0] + "'";
+                    gcontactid = "'" + idParts[0] + "';" + idAndName[1];
                 }
                 else
                 {
-                    abc = abc + ",'" + jurisdiction[0] + "'";
-                    gcontactid = gcontactid + ",'" + jurisdiction[0] + "';" + Num[1];
+                    ids = ids + ",'" + idParts[0] + "'";
+                    gcontactid = gcontactid + ",'" + idParts[0] + "';" + idAndName[1];
                 }
             }
         }
-        if (TimeIntervalsend1[0] == "Clients")
+        if (kindAndItems[0] == "Clients")
         {
-            data = "Clients~" + abc;
+            data = "Clients~" + ids;
         }
-        else if (TimeIntervalsend1[0] == "Group")
+        else if (kindAndItems[0] == "Group")
         {
-            data = "Group~" + abc;
+            data = "Group~" + ids;
         }
-        else if (TimeIntervalsend1[0] == "Branch")
+        else if (kindAndItems[0] == "Branch")
         {
-            data = "Branch~" + abc;
+            data = "Branch~" + ids;
         }
     }
     /// <summary>
@@ -146,7 +139,7 @@ public class Management_SPICERegistration : System.Web.UI.Page, ICallbackEventHa
     {
         // The group types are reloaded only in group mode ("1") when no specific groups have been
         // picked yet.
-        if (ddlGroup.SelectedItem.Value.ToString() == "1" && HiddenField_Group.Value.ToString().Trim() == "")
+        if (ddlGroup.SelectedItem.Value == "1" && HiddenField_Group.Value.Trim() == "")
         {
             BindGroup();
         }
@@ -182,30 +175,29 @@ public class Management_SPICERegistration : System.Web.UI.Page, ICallbackEventHa
     {
         if (rdbClientALL.Checked == true)
         {
-            string abc = null;
+            string clientIds = null;
             // "1" means selection by group; any other value means selection by branch.
-            if (ddlGroup.SelectedItem.Value.ToString() == "1")
+            if (ddlGroup.SelectedItem.Value == "1")
             {
                 if (rdddlgrouptypeAll.Checked == true)
                 {
-                    if (ddlgrouptype.SelectedItem.Value.ToString() != "0")
+                    if (ddlgrouptype.SelectedItem.Value != "0")
                     {
 
-                        DataTable dtcontactid = new DataTable();
                         // Single quotes are doubled because the group type text is put inside a
                         // SQL string literal.
-                        dtcontactid = oDBEngine.GetDataTable("tbl_master_contact", "cnt_internalID", " cnt_internalId like 'CL%' and cnt_internalid in(select grp_contactid from tbl_trans_group where  grp_groupmaster in(select gpm_id from tbl_master_groupmaster where gpm_type='" + ddlgrouptype.SelectedItem.Text.ToString().Replace("'", "''") + "'))");
+                        DataTable dtcontactid = oDBEngine.GetDataTable("tbl_master_contact", "cnt_internalID", " cnt_internalId like 'CL%' and cnt_internalid in(select grp_contactid from tbl_trans_group where  grp_groupmaster in(select gpm_id from tbl_master_groupmaster where gpm_type='" + ddlgrouptype.SelectedItem.Text.Replace("'", "''") + "'))");
                         if (dtcontactid.Rows.Count > 0)
                         {
                             for (int i = 0; i < dtcontactid.Rows.Count; i++)
                             {
-                                if (abc == null)
+                                if (clientIds == null)
                                 {
-                                    abc = "'" + dtcontactid.Rows[i][0].ToString() + "'";
+                                    clientIds = "'" + dtcontactid.Rows[i][0].ToString() + "'";
                                 }
                                 else
                                 {
-                                    abc = abc + ",'" + dtcontactid.Rows[i][0].ToString() + "'";
+                                    clientIds = clientIds + ",'" + dtcontactid.Rows[i][0].ToString() + "'";
                                 }
                             }
                         }
@@ -213,21 +205,20 @@ public class Management_SPICERegistration : System.Web.UI.Page, ICallbackEventHa
                 }
                 else
                 {
-                    DataTable dtcontactid = new DataTable();
                     // Only digits and commas are kept from the posted group ids before they go
                     // into the IN list.
-                    dtcontactid = oDBEngine.GetDataTable("tbl_master_contact", "cnt_internalID", " cnt_internalId like 'CL%' and cnt_internalid in(select grp_contactid from tbl_trans_group where grp_groupmaster in(" + Regex.Replace(HiddenField_Group.Value.ToString().Trim(), "[^0-9,]", "") + "))");
+                    DataTable dtcontactid = oDBEngine.GetDataTable("tbl_master_contact", "cnt_internalID", " cnt_internalId like 'CL%' and cnt_internalid in(select grp_contactid from tbl_trans_group where grp_groupmaster in(" + Regex.Replace(HiddenField_Group.Value.Trim(), "[^0-9,]", "") + "))");
                     if (dtcontactid.Rows.Count > 0)
                     {
                         for (int i = 0; i < dtcontactid.Rows.Count; i++)
                         {
-                            if (abc == null)
+                            if (clientIds == null)
                             {
-                                abc = "'" + dtcontactid.Rows[i][0].ToString() + "'";
+                                clientIds = "'" + dtcontactid.Rows[i][0].ToString() + "'";
                             }
                             else
                             {
-                                abc = abc + ",'" + dtcontactid.Rows[i][0].ToString() + "'";
+                                clientIds = clientIds + ",'" + dtcontactid.Rows[i][0].ToString() + "'";
                             }
                         }
                     }
@@ -240,47 +231,45 @@ public class Management_SPICERegistration : System.Web.UI.Page, ICallbackEventHa
             {
                 if (rdbranchAll.Checked == true)
                 {
-                    DataTable dtcontactid = new DataTable();
                     // The branch list comes from the session value as it is.
-                    dtcontactid = oDBEngine.GetDataTable("tbl_master_contact", "cnt_internalID", " cnt_internalId like 'CL%'  and cnt_branchid in(" + Session["userbranchHierarchy"].ToString() + ")");
+                    DataTable dtcontactid = oDBEngine.GetDataTable("tbl_master_contact", "cnt_internalID", " cnt_internalId like 'CL%'  and cnt_branchid in(" + Session["userbranchHierarchy"].ToString() + ")");
                     if (dtcontactid.Rows.Count > 0)
                     {
                         for (int i = 0; i < dtcontactid.Rows.Count; i++)
                         {
-                            if (abc == null)
+                            if (clientIds == null)
                             {
-                                abc = "'" + dtcontactid.Rows[i][0].ToString() + "'";
+                                clientIds = "'" + dtcontactid.Rows[i][0].ToString() + "'";
                             }
                             else
                             {
-                                abc = abc + ",'" + dtcontactid.Rows[i][0].ToString() + "'";
+                                clientIds = clientIds + ",'" + dtcontactid.Rows[i][0].ToString() + "'";
                             }
                         }
                     }
                 }
                 else
                 {
-                    DataTable dtcontactid = new DataTable();
-                    dtcontactid = oDBEngine.GetDataTable("tbl_master_contact", "cnt_internalID", " cnt_internalId like 'CL%' and cnt_branchid in(" + Regex.Replace(HiddenField_Branch.Value.ToString().Trim(), "[^0-9,]", "") + ")");
+                    DataTable dtcontactid = oDBEngine.GetDataTable("tbl_master_contact", "cnt_internalID", " cnt_internalId like 'CL%' and cnt_branchid in(" + Regex.Replace(HiddenField_Branch.Value.Trim(), "[^0-9,]", "") + ")");
                     if (dtcontactid.Rows.Count > 0)
                     {
                         for (int i = 0; i < dtcontactid.Rows.Count; i++)
                         {
-                            if (abc == null)
+                            if (clientIds == null)
                             {
-                                abc = "'" + dtcontactid.Rows[i][0].ToString() + "'";
+                                clientIds = "'" + dtcontactid.Rows[i][0].ToString() + "'";
                             }
                             else
                             {
-                                abc = abc + ",'" + dtcontactid.Rows[i][0].ToString() + "'";
+                                clientIds = clientIds + ",'" + dtcontactid.Rows[i][0].ToString() + "'";
                             }
                         }
                     }
                 }
             }
 
-            // abc is still null here when no contact matched.
-            HiddenField_Client.Value = abc;
+            // clientIds is still null here when no contact matched.
+            HiddenField_Client.Value = clientIds;
         }
     }
     private void procedure()
@@ -298,7 +287,7 @@ public class Management_SPICERegistration : System.Web.UI.Page, ICallbackEventHa
             cmd.Parameters.AddWithValue("@segment", Convert.ToInt32(Session["usersegid"].ToString()));
             cmd.Parameters.AddWithValue("@companyid", Session["LastCompany"].ToString());
             cmd.Parameters.AddWithValue("@MasterSegment", System.Web.HttpContext.Current.Session["ExchangeSegmentID"].ToString());
-            cmd.Parameters.AddWithValue("@ClientsID", HiddenField_Client.Value.ToString().Trim());
+            cmd.Parameters.AddWithValue("@ClientsID", HiddenField_Client.Value.Trim());
             SqlDataAdapter SqlDA = new SqlDataAdapter();
             SqlDA.SelectCommand = cmd;
             // A value of 0 removes the time limit, so a large batch cannot time out.
@@ -342,7 +331,7 @@ public class Management_SPICERegistration : System.Web.UI.Page, ICallbackEventHa
             {
                 System.IO.Directory.CreateDirectory(Server.MapPath("../ExportFiles/DematBatch"));
             }
-            ViewState["filespath"] = savefilepath.ToString().Trim();
+            ViewState["filespath"] = savefilepath.Trim();
             using (var sw = new StreamWriter(filespath, false))
             {
 
@@ -396,7 +385,7 @@ public class Management_SPICERegistration : System.Web.UI.Page, ICallbackEventHa
             }
             // Response.End ends the request inside this call, so code after it in the caller does
             // not run.
-            filegenerate();
+            DownloadFile();
         }
     }
     protected void btnGenerate_Click(object sender, EventArgs e)
@@ -404,20 +393,20 @@ public class Management_SPICERegistration : System.Web.UI.Page, ICallbackEventHa
         procedure();
     }
 
-    private void filegenerate()
+    private void DownloadFile()
     {
         // The stored path is relative to the parent folder, so "..\\" is prefixed before mapping.
         String filepath = Server.MapPath("..\\" + ViewState["filespath"].ToString());
-        System.IO.FileInfo filename1 = new System.IO.FileInfo(filepath);
-        if (filename1.Exists == true)
+        System.IO.FileInfo file = new System.IO.FileInfo(filepath);
+        if (file.Exists)
         {
             Response.Clear();
-            Response.AddHeader("Content-Disposition", "attachment;filename=" + filename1.Name);
-            Response.AddHeader("Content-Length", filename1.Length.ToString());
+            Response.AddHeader("Content-Disposition", "attachment;filename=" + file.Name);
+            Response.AddHeader("Content-Length", file.Length.ToString());
             Response.ContentType = "application/octet-stream";
             // The headers are flushed before the file body is written.
             Response.Flush();
-            Response.WriteFile(filename1.FullName);
+            Response.WriteFile(file.FullName);
             Response.End();
 
         }

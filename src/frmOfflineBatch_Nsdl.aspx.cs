@@ -11,13 +11,9 @@ public partial class management_frmOfflineBatch_Nsdl : System.Web.UI.Page
     public string[] InputName = new string[20];
     public string[] InputType = new string[20];
     public string[] InputValue = new string[20];
-    private string path, path1, FileName;
-    private static string s;
+    private string path, FileName;
     private DBEngine oDbengine = new DBEngine(string.Empty);
-    private DataTable dt1 = new DataTable();
     private ExcelFile objExcel = new ExcelFile();
-    private static string time;
-    private static string cannotParse;
     #endregion
 
     protected void Page_Load(object sender, EventArgs e)
@@ -50,17 +46,12 @@ public partial class management_frmOfflineBatch_Nsdl : System.Web.UI.Page
             if (NSDLSelectFile.FileContent.Length != 0)
             {
                 path = string.Empty;
-                path1 = string.Empty;
                 FileName = string.Empty;
-                s = string.Empty;
-                time = string.Empty;
-                cannotParse = string.Empty;
                 int Rejectedrecords = 0;
                 int Insertedrecords = 0;
-                string RecordType = string.Empty;
+                string line = string.Empty;
                 string ClientId = string.Empty;
                 string BatchNo = string.Empty;
-                string ExecutionDate3 = string.Empty;
 
                 Path.GetFullPath(NSDLSelectFile.PostedFile.FileName);
                 // A GUID in "N" format (32 hex digits) gives each upload its own file name, so one
@@ -69,7 +60,6 @@ public partial class management_frmOfflineBatch_Nsdl : System.Web.UI.Page
                 #region Path of directory
                 string servPath = Server.MapPath(ConfigurationManager.AppSettings["SaveCSV"].ToString()) + FileName;
                 NSDLSelectFile.PostedFile.SaveAs(servPath);
-                FileInfo fi = new FileInfo(servPath);
                 // The path of this second copy, under SaveCSVsql, is the FilePath the import
                 // procedure receives.
                 path = Path.Combine(ConfigurationManager.AppSettings["SaveCSVsql"].ToString(), FileName);
@@ -107,22 +97,22 @@ public partial class management_frmOfflineBatch_Nsdl : System.Web.UI.Page
                 StreamReader sr = new StreamReader(servPath);
                 int i = 1;
                 string executionDate = string.Empty;
-                string ClientId1 = string.Empty;
-                DataTable EXCharges = null;
+                string headerDpId = string.Empty;
+                DataTable alreadyImported = null;
                 string[] ParaNames, ParaType, ParaValues;
                 // Only the header and the first detail line are read here, for the ownership and
                 // duplicate checks. The import procedure reads the whole file itself from the
                 // copied path.
                 do
                 {
-                    RecordType = sr.ReadLine();
+                    line = sr.ReadLine();
                     if (i == 1)
                     {
                         // The first line is the header; characters 16–23 must equal the user's
                         // depository id in Session["usersegid"], or the import stops here. A line
                         // shorter than 24 characters throws and ends up in the outer catch.
-                        ClientId1 = RecordType.Substring(16, 8);// Check Program file Id
-                        if (Session["usersegid"].ToString() != ClientId1)
+                        headerDpId = line.Substring(16, 8);// Check Program file Id
+                        if (Session["usersegid"].ToString() != headerDpId)
                         {
                             this.Page.ClientScript.RegisterStartupScript(this.GetType(), "PageScript", "<script language='javascript'>alert('Sorry,You are not authorized to import this file');</script>");
                             sr.Close();
@@ -133,11 +123,11 @@ public partial class management_frmOfflineBatch_Nsdl : System.Web.UI.Page
                     {
                         // Characters 98–105 hold the execution date as yyyyMMdd and are rearranged
                         // to yyyy-MM-dd for the duplicate check.
-                        executionDate = RecordType.Substring(98, 4) + "-" + RecordType.Substring(102, 2) + "-" + RecordType.Substring(104, 2);
+                        executionDate = line.Substring(98, 4) + "-" + line.Substring(102, 2) + "-" + line.Substring(104, 2);
                         // The client id is characters 34–41 and the batch number is characters 0–7
                         // of the first detail line.
-                        ClientId = RecordType.Substring(34, 8);
-                        BatchNo = RecordType.Substring(0, 8);
+                        ClientId = line.Substring(34, 8);
+                        BatchNo = line.Substring(0, 8);
 
                         ParaNames = new string[10];
                         ParaType = new string[10];
@@ -156,24 +146,22 @@ public partial class management_frmOfflineBatch_Nsdl : System.Web.UI.Page
                         ParaValues[3] = executionDate;
                         // Any row returned means this depository, client, batch and execution date
                         // were already imported. A one-line file never reaches this call, so
-                        // EXCharges stays null and the import goes ahead.
-                        EXCharges = SQLProcedures.SelectProcedureArr("check_NSDLOfflineBatch", ParaNames, ParaType, ParaValues);
+                        // alreadyImported stays null and the import goes ahead.
+                        alreadyImported = SQLProcedures.SelectProcedureArr("check_NSDLOfflineBatch", ParaNames, ParaType, ParaValues);
                         break;
                     }
                     i++;
                 }
                 while (sr.Peek() != -1);
                 sr.Close();
-                if (EXCharges != null && EXCharges.Rows.Count > 0)
+                if (alreadyImported != null && alreadyImported.Rows.Count > 0)
                 {
                     this.Page.ClientScript.RegisterStartupScript(this.GetType(), "PageScript", "<script language='javascript'>alert('File Already Imported');</script>");
                     return;
                 }
-                DataTable dt = new DataTable();
-
                 // The returned table holds the rejected rows; the inserted count comes back
                 // through the InsertedRecords output parameter.
-                dt = SQLProcedures.SelectProcedureArr("Import_NsdlOfflineBatch", InputName, "InsertedRecords", InputType, "I", InputValue, ref Insertedrecords);
+                DataTable dt = SQLProcedures.SelectProcedureArr("Import_NsdlOfflineBatch", InputName, "InsertedRecords", InputType, "I", InputValue, ref Insertedrecords);
 
                 if (dt != null)
                 {
@@ -228,8 +216,7 @@ public partial class management_frmOfflineBatch_Nsdl : System.Web.UI.Page
     {
         if (ViewState["Rejectedrecords"] != null)
         {
-            DataTable dt = new DataTable();
-            dt = (DataTable)ViewState["Rejectedrecords"];
+            DataTable dt = (DataTable)ViewState["Rejectedrecords"];
             DataTable dtHeader = new DataTable();
             dtHeader.Columns.Add(new DataColumn("Header", typeof(string)));
             DataRow dr = dtHeader.NewRow();

@@ -24,7 +24,6 @@ public class management_UpdateBseSymbol : System.Web.UI.Page
     protected Panel Panelmain;
     protected HtmlForm form1;
 
-    string FilePath = "";
     private DBEngine oDBEngine = new DBEngine(string.Empty);
     private GenericStoreProcedure oGenericStoreProcedure;
     private GenericMethod oGenericMethod;
@@ -53,29 +52,21 @@ public class management_UpdateBseSymbol : System.Web.UI.Page
         oGenericStoreProcedure = new GenericStoreProcedure();
         try
         {
-            string getExtension = Path.GetExtension(OFDSelectFile.FileName);
-
-            string getFullName = Path.GetFullPath(OFDSelectFile.PostedFile.FileName);
-
             // The "N" format gives 32 hex digits with no hyphens, so each upload gets its own name
             // and the client's file name never becomes part of the stored path.
-            string getFileName = Guid.NewGuid().ToString("N");
+            string fileName = Guid.NewGuid().ToString("N");
 
-            FilesPath = Server.MapPath(System.Configuration.ConfigurationManager.AppSettings["SaveCSV"].ToString() + getFileName);
+            FilesPath = Server.MapPath(System.Configuration.ConfigurationManager.AppSettings["SaveCSV"].ToString() + fileName);
 
             OFDSelectFile.PostedFile.SaveAs(FilesPath);
 
-            FileInfo info1 = new FileInfo(FilesPath);
-
             // The procedure gets this second copy's path, not the web path, so the SaveCSVsql
             // location must be readable by the database side.
-            string strDirectoy = Path.Combine(System.Configuration.ConfigurationManager.AppSettings["SaveCSVsql"], getFileName);
+            string sqlCopyPath = Path.Combine(System.Configuration.ConfigurationManager.AppSettings["SaveCSVsql"], fileName);
 
-            FileInfo info2 = new FileInfo(FilesPath);
+            string[] parameters = new string[3];
 
-            string[] str = new string[3];
-
-            File.Copy(FilesPath, strDirectoy, true);                        
+            File.Copy(FilesPath, sqlCopyPath, true);                        
 
             if (OFDSelectFile.HasFile == true)
             {
@@ -86,13 +77,13 @@ public class management_UpdateBseSymbol : System.Web.UI.Page
                 {
                     // Each parameter is one pipe-separated string in the order name, type, size,
                     // value, direction.
-                    str[0] = "Module|" + GenericStoreProcedure.ParamDBType.Varchar + "|100|BSE_VAR|" + GenericStoreProcedure.ParamType.Input;
-                    str[1] = "FilePath|" + GenericStoreProcedure.ParamDBType.Varchar + "|250|" + strDirectoy.ToString().Trim() + "|" + GenericStoreProcedure.ParamType.Input;
-                    str[2] = "ModifyUser|" + GenericStoreProcedure.ParamDBType.Varchar + "|50|" + Session["userid"].ToString() + "|" + GenericStoreProcedure.ParamType.Input;
+                    parameters[0] = "Module|" + GenericStoreProcedure.ParamDBType.Varchar + "|100|BSE_VAR|" + GenericStoreProcedure.ParamType.Input;
+                    parameters[1] = "FilePath|" + GenericStoreProcedure.ParamDBType.Varchar + "|250|" + sqlCopyPath.Trim() + "|" + GenericStoreProcedure.ParamType.Input;
+                    parameters[2] = "ModifyUser|" + GenericStoreProcedure.ParamDBType.Varchar + "|50|" + Session["userid"].ToString() + "|" + GenericStoreProcedure.ParamType.Input;
                     DataSet ds;
-                    string FilePath;
-                    string strSP;
-                    ds = oGenericStoreProcedure.Procedure_DataSet(str, "Update_BSE_Scrips");
+                    string timeStamp;
+                    string debugFilePath;
+                    ds = oGenericStoreProcedure.Procedure_DataSet(parameters, "Update_BSE_Scrips");
                     // Stored in ViewState, so the whole result set goes to the browser with the
                     // page.
                     ViewState["dataset"] = ds;
@@ -102,9 +93,9 @@ public class management_UpdateBseSymbol : System.Web.UI.Page
                     // upload gets its own file.
                     if (oGenericMethod.CallGeneric_ScalerFunction_Int("GetGlobalSettingsValue", Session["UserSegID"].ToString() + "~GS_DEBUGSTATE") == 1)
                     {
-                        FilePath = oDBEngine.GetDate().ToString("yyyyMMddHHmmss");
-                        strSP = "../ExportFiles/ServerDebugging/Import_BerkeleyTrades" + FilePath + ".txt";
-                        oGenericMethod.WriteFile(oGenericStoreProcedure.PrepareExecuteSpContent(str, "Update_BSE_Scrips"), strSP, false);
+                        timeStamp = oDBEngine.GetDate().ToString("yyyyMMddHHmmss");
+                        debugFilePath = "../ExportFiles/ServerDebugging/Import_BerkeleyTrades" + timeStamp + ".txt";
+                        oGenericMethod.WriteFile(oGenericStoreProcedure.PrepareExecuteSpContent(parameters, "Update_BSE_Scrips"), debugFilePath, false);
                     }
                     // Table 0, row 0, column 0 holds the message shown to the user. Table 1 lists
                     // the products that could not be matched.
@@ -128,9 +119,9 @@ public class management_UpdateBseSymbol : System.Web.UI.Page
                 {
                     System.IO.File.Delete(FilesPath);
                 }
-                if (System.IO.File.Exists(strDirectoy))
+                if (System.IO.File.Exists(sqlCopyPath))
                 {
-                    System.IO.File.Delete(strDirectoy);
+                    System.IO.File.Delete(sqlCopyPath);
                 }
             }
         }

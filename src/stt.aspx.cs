@@ -24,8 +24,7 @@ public partial class management_stt : System.Web.UI.Page, System.Web.SessionStat
     // Variables to store System Generated Data Internally
     String createdate, modifydate, createuser, lastmodifyuser;
     int ID = 0;
-    int Pid;
-    string[,] r1;
+    string[,] chargeGroup;
     string rmainacc;
     string unracc;
     string proacc;
@@ -106,7 +105,7 @@ public partial class management_stt : System.Web.UI.Page, System.Web.SessionStat
             {
                 ddlsegment.Text = Segment[0, 0];
             }
-            string flagvalue = strQuery[0, 1].ToString();
+            string flagvalue = strQuery[0, 1];
             if (flagvalue != "0")
             {
                 Page.ClientScript.RegisterStartupScript(typeof(Page), "script", "<script>display();</script>");
@@ -155,7 +154,7 @@ public partial class management_stt : System.Web.UI.Page, System.Web.SessionStat
             ddlrmainacc.Text = strQuery[0, 16];
             ddlunracc.Text = strQuery[0, 17];
             ddlproacc.Text = strQuery[0, 18];
-            if (strQuery[0, 19].ToString().Trim() == "")
+            if (strQuery[0, 19].Trim() == "")
             {
                 txtGroup.Text = "";
             }
@@ -163,11 +162,11 @@ public partial class management_stt : System.Web.UI.Page, System.Web.SessionStat
             {
 
 
-                r1 = oDBEngine.GetFieldValue("Master_ChargeGroup", "(isnull(ChargeGroup_Name,''))+'[' + ChargeGroup_Code+']'as d",
+                chargeGroup = oDBEngine.GetFieldValue("Master_ChargeGroup", "(isnull(ChargeGroup_Name,''))+'[' + ChargeGroup_Code+']'as d",
                           "ChargeGroup_Type='2'and ChargeGroup_Code='" + strQuery[0, 19] + "'", 1);
 
 
-                    txtGroup.Text = r1[0, 0];
+                    txtGroup.Text = chargeGroup[0, 0];
                     txtGroup_hidden.Text = strQuery[0, 19];
                 }
 
@@ -238,8 +237,7 @@ public partial class management_stt : System.Web.UI.Page, System.Web.SessionStat
 
         if (int.Parse(System.Web.HttpContext.Current.Session["KeyVal"].ToString()) != 0)
         {
-            String st = oDBEngine.GetDate().ToString();
-            modifydate = st;
+            modifydate = oDBEngine.GetDate().ToString();
         }
         else
         {
@@ -468,7 +466,7 @@ public partial class management_stt : System.Web.UI.Page, System.Web.SessionStat
             fsalebasisothr = ddlfinalbasis_othr.SelectedValue;
             fpurchasebasisothr = ddlbasis_othr.SelectedValue;
             #endregion
-            string st7 = "STTRates_CompanyID='" + Convert.ToString(ddlcmpname.SelectedItem.Value).Replace("'", "''") + "', STTRates_ExchangeSegmentID='" + segment.Replace("'", "''") + "', STTRates_RateDelBuy=" + delpurchase + ","
+            string setClause = "STTRates_CompanyID='" + Convert.ToString(ddlcmpname.SelectedItem.Value).Replace("'", "''") + "', STTRates_ExchangeSegmentID='" + segment.Replace("'", "''") + "', STTRates_RateDelBuy=" + delpurchase + ","
                 + " STTRates_DateFrom='" + Dateedit.Value + "',"
                 + " STTRates_RateDelSale=" + delsale + ", STTRates_RateSqr=" + soff + ", STTRates_OnAuction='" + auction.Replace("'", "''") + "',"
                 + " STTRates_RateFutBuy=" + fpurchase + ", STTRates_RateFutSale=" + fsale + ","
@@ -503,7 +501,7 @@ public partial class management_stt : System.Web.UI.Page, System.Web.SessionStat
             " STTRates_RateDelSale, STTRates_RateSqr, STTRates_OnAuction,STTRates_RateFutBuy,STTRates_RateFutSale,STTRates_RateFutExp,STTRates_OptBasis,STTRates_RateOptBuy,STTRates_RateOptSale,STTRates_FSBasis,STTRates_RateFS," +
             "STTRates_ApplicableFor,STTRates_GnAcCodeControl,STTRates_GnAcCodeUnrealised,STTRates_GnAcCodePro,STTRates_CreateUser," +
             "STTRates_CreateDateTime,STTRates_ModifyUser,STTRates_ModifyDateTime,'U',STTRates_RateDelBuyETF,STTRates_RateDelSaleETF,STTRates_RateSqrETF", " STTRates_ID='" + System.Web.HttpContext.Current.Session["KeyVal"].ToString() + "'");
-            oDBEngine.SetFieldValue("Config_STTRates", st7, " STTRates_ID='" + System.Web.HttpContext.Current.Session["KeyVal"].ToString() + "'");
+            oDBEngine.SetFieldValue("Config_STTRates", setClause, " STTRates_ID='" + System.Web.HttpContext.Current.Session["KeyVal"].ToString() + "'");
             #endregion
 
         }
@@ -515,7 +513,7 @@ public partial class management_stt : System.Web.UI.Page, System.Web.SessionStat
                 DT = oDBEngine.GetDataTable("select STTRates_DateFrom from Config_STTRates where STTRates_ExchangeSegmentID='" + Session["Usersegid"].ToString() + "' and STTRates_CompanyID='" + Session["LastCompany"].ToString() + "' and STTRates_ChargeGroupID='" + txtGroup_hidden.Text.ToString().Replace("'", "''") + "' ");
                 for (int i = 0; i < DT.Rows.Count; i++)
                 {
-                    if (DT.Rows[i]["STTRates_DateFrom"].ToString() == Convert.ToString(Dateedit.Value).ToString())
+                    if (DT.Rows[i]["STTRates_DateFrom"].ToString() == Convert.ToString(Dateedit.Value))
                     {
                         flag = "checked";
                         Page.ClientScript.RegisterStartupScript(this.GetType(), "JScript21", "<script>ALERT('');</script>");

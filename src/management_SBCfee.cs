@@ -7,7 +7,7 @@ public class management_SBCfee : System.Web.UI.Page, System.Web.UI.ICallbackEven
     DBEngine oDBEngine = new DBEngine(System.Configuration.ConfigurationSettings.AppSettings["DBConnectionDefault"]);
     int ID;
     Converter oconverter = new Converter();
-    string[,] r1;
+    string[,] chargeGroup;
     string createdate, createuser, lastmodifyuser, modifydate, group;
     decimal taxrate,taxrate1;
     string segment, reacc,unreacc,rmainacc,unracc;
@@ -162,7 +162,7 @@ public class management_SBCfee : System.Web.UI.Page, System.Web.UI.ICallbackEven
             ddlcmpname.ClientEnabled = false;
 
             ddlsegment.ClientEnabled = false;
-            string ExcSeg = fillarr[0, 1].ToString();
+            string ExcSeg = fillarr[0, 1];
             if (ExcSeg != "0")
             {
                 this.Page.ClientScript.RegisterStartupScript(typeof(System.Web.UI.Page), "script", "<script>display();</script>");
@@ -205,7 +205,7 @@ public class management_SBCfee : System.Web.UI.Page, System.Web.UI.ICallbackEven
             }
             ddlrmainacc.Value = fillarr[0, 6];
             ddlrsubacc.Value = fillarr[0, 7];
-            if (fillarr[0, 7].ToString() != "0" && ddlrsubacc.Value != null)
+            if (fillarr[0, 7] != "0" && ddlrsubacc.Value != null)
             {
 
                 this.Page.ClientScript.RegisterStartupScript(typeof(System.Web.UI.Page), "test", "<script>displaysubclient();</script>");
@@ -217,7 +217,7 @@ public class management_SBCfee : System.Web.UI.Page, System.Web.UI.ICallbackEven
             }
             ddlunracc.Value = fillarr[0, 8];
             ddlunrsubacc.Value = fillarr[0, 9];
-            if (fillarr[0, 9].ToString() != "0" && ddlunrsubacc.Value != null)
+            if (fillarr[0, 9] != "0" && ddlunrsubacc.Value != null)
             {
 
                 FillUnSubAccount(ddlunracc.Value.ToString());
@@ -228,13 +228,13 @@ public class management_SBCfee : System.Web.UI.Page, System.Web.UI.ICallbackEven
                 this.Page.ClientScript.RegisterStartupScript(typeof(System.Web.UI.Page), "test1", "<script>displaytaxnot();</script>");
             }
 
-            if (fillarr[0, 10].ToString().Trim() == "")
+            if (fillarr[0, 10].Trim() == "")
             {
                 txtGroup.Text = "";
                 return;
             }
-            r1 = oDBEngine.GetFieldValue("Master_ChargeGroup", "(isnull(ChargeGroup_Name,''))+'[' + ChargeGroup_Code+']'as d", "ChargeGroup_Type='2'and ChargeGroup_Code='" + fillarr[0, 10] + "'", 1);
-            txtGroup.Text = r1[0, 0];
+            chargeGroup = oDBEngine.GetFieldValue("Master_ChargeGroup", "(isnull(ChargeGroup_Name,''))+'[' + ChargeGroup_Code+']'as d", "ChargeGroup_Type='2'and ChargeGroup_Code='" + fillarr[0, 10] + "'", 1);
+            txtGroup.Text = chargeGroup[0, 0];
             txtGroup_hidden.Text = fillarr[0, 10];
         }
         else
@@ -280,7 +280,7 @@ public class management_SBCfee : System.Web.UI.Page, System.Web.UI.ICallbackEven
                 this.Page.ClientScript.RegisterStartupScript(typeof(System.Web.UI.Page), "js1", "<script>displaynott();</script>");
             }
             txtdate.Text = "";
-            Dateedit.Value = Convert.ToDateTime(DateTime.Today);
+            Dateedit.Value = DateTime.Today;
             txtrate.Text = "";
             txtrate1.Text = "";
             System.Web.HttpContext.Current.Session["KeyVal"] = 0;
@@ -288,7 +288,7 @@ public class management_SBCfee : System.Web.UI.Page, System.Web.UI.ICallbackEven
     }
     protected void btnSave_Click(object sender, EventArgs e)
     {
-        int userid = Convert.ToInt32(System.Web.HttpContext.Current.Session["userid"].ToString());
+        Convert.ToInt32(System.Web.HttpContext.Current.Session["userid"].ToString());
         createuser = System.Web.HttpContext.Current.Session["userid"].ToString();
         if (int.Parse(System.Web.HttpContext.Current.Session["KeyVal"].ToString()) != 0)
         {
@@ -383,14 +383,14 @@ public class management_SBCfee : System.Web.UI.Page, System.Web.UI.ICallbackEven
             {
                 group = txtGroup_hidden.Text.ToString();
             }
-            string userdetail = "SBC_CompanyID='" + SqlText(ddlcmpname.SelectedItem.Value) + "',SBC_ExchangeSegmentID='" + SqlText(segment) + "',SBC_DateFrom='" + SqlText(Dateedit.Value) + "',SBC_Rate=" + taxrate
+            string setClause = "SBC_CompanyID='" + SqlText(ddlcmpname.SelectedItem.Value) + "',SBC_ExchangeSegmentID='" + SqlText(segment) + "',SBC_DateFrom='" + SqlText(Dateedit.Value) + "',SBC_Rate=" + taxrate
             + ",SBC_RateOPT=" + taxrate1 + ",SBC_ApplicableFor='" + SqlText(cmbcharge.SelectedItem.Value) + "',SBC_STApplicable='" + SqlText(ddltaxapp.SelectedItem.Value) + "',SBC_GnAcCode='" + SqlText(rmainacc) + "',SBC_SbAcCode='" + SqlText(reacc)
             + "',SBC_GnAcCodeST='" + SqlText(unracc) + "',SBC_SbAcCodeST='" + SqlText(unreacc) + "',SBC_ModifyUser='" + SqlText(lastmodifyuser) + "',SBC_ModifyDateTime='" + SqlText(modifydate)
             + "',SBC_ChargeGroupID='" + group.Replace("'", "''") + "'";            
 
             oDBEngine.InsertDataFromAnotherTable("Config_SBC_Log(SBC_ID, SBC_CompanyID, SBC_ExchangeSegmentID, SBC_ChargeGroupID, SBC_DateFrom, SBC_DateTo, SBC_Rate, SBC_STApplicable, SBC_ApplicableFor, SBC_GnAcCode,SBC_SbAcCode,SBC_GnAcCodeST,SBC_SbAcCodeST,SBC_CreateUser,SBC_CreateDate,SBC_ModifyUser,SBC_ModifyDateTime,SBC_Status,SBC_RateOPT)", "Config_SBC", "SBC_ID, SBC_CompanyID, SBC_ExchangeSegmentID, SBC_ChargeGroupID, SBC_DateFrom, SBC_DateTo, SBC_Rate, SBC_STApplicable, SBC_ApplicableFor, SBC_GnAcCode,SBC_SbAcCode,SBC_GnAcCodeST,SBC_SbAcCodeST,SBC_CreateUser,SBC_CreateDate,SBC_ModifyUser,SBC_ModifyDateTime,'U',SBC_RateOPT", " SBC_ID='" + System.Web.HttpContext.Current.Session["KeyVal"].ToString() + "'");
 
-            oDBEngine.SetFieldValue("Config_SBC", userdetail, " SBC_ID='" + System.Web.HttpContext.Current.Session["KeyVal"].ToString() + "'");
+            oDBEngine.SetFieldValue("Config_SBC", setClause, " SBC_ID='" + System.Web.HttpContext.Current.Session["KeyVal"].ToString() + "'");
         }
 
         else
@@ -404,7 +404,7 @@ public class management_SBCfee : System.Web.UI.Page, System.Web.UI.ICallbackEven
                 for (int cd = 0; cd < checkdatafrom.Rows.Count; cd++)
                 {
 
-                    if (checkdatafrom.Rows[cd]["SBC_DateFrom"].ToString() == Convert.ToString(Dateedit.Value).ToString())
+                    if (checkdatafrom.Rows[cd]["SBC_DateFrom"].ToString() == Convert.ToString(Dateedit.Value))
                     {
                         checkDateFrom = "checked";
                         this.Page.ClientScript.RegisterStartupScript(this.GetType(), "JScript21", "<script>ALERT('');</script>");
@@ -551,8 +551,7 @@ public class management_SBCfee : System.Web.UI.Page, System.Web.UI.ICallbackEven
 
     void System.Web.UI.ICallbackEventHandler.RaiseCallbackEvent(String eventArgument)
     {
-        string intstr = eventArgument.ToString();
-        string[] strarr = intstr.Split('~');
+        string[] strarr = eventArgument.Split('~');
         if (strarr[0] == "AccRel")
         {
             Session["Key"] = strarr[1].ToString();

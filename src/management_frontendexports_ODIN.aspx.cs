@@ -11,7 +11,6 @@ using System.IO;
 using System.Data.SqlClient;
 using DevExpress.Web;
 
-using System.Data.SqlClient;
 using System.Data.SqlTypes;
 using DevExpress.Web.ASPxClasses;
 
@@ -66,7 +65,7 @@ public partial class management_frontendexports_ODIN : System.Web.UI.Page, Syste
             string[] key = new string[9];
             string[] status = new string[9];
             string[] val = new string[9];
-            string Sgmntid = rdbSegmentAll.Checked == true ? "ALL" : HiddenField_Segment.Value;
+            string segmentId = rdbSegmentAll.Checked == true ? "ALL" : HiddenField_Segment.Value;
             string ClientId = rdbClientALL.Checked == true ? "ALL" : HiddenField_Client.Value;
 
             string bygroup = ddlGroup.SelectedItem.Text;
@@ -103,7 +102,7 @@ public partial class management_frontendexports_ODIN : System.Web.UI.Page, Syste
             val[0] = bygroup;
             val[1] = sel_Group;
             val[2] = sel_Branch;
-            val[3] = Sgmntid;
+            val[3] = segmentId;
             val[4] = ClientId;
             // Throws if the session has lost LastFinYear or LastCompany, for example after a
             // timeout.
@@ -174,7 +173,7 @@ public partial class management_frontendexports_ODIN : System.Web.UI.Page, Syste
     /// Streams the last written export back to the browser. savefilepath carries no extension and
     /// is relative to the parent folder, so ".txt" is appended here and "..\\" is prefixed.
     /// </summary>
-    protected void fn()
+    protected void DownloadExportFile()
     {
         string servpath = Server.MapPath("..\\" + savefilepath) + ".txt";
         FileInfo objFile = new FileInfo(servpath);
@@ -186,15 +185,15 @@ public partial class management_frontendexports_ODIN : System.Web.UI.Page, Syste
             Response.AddHeader("Content-Length", objFile.Length.ToString());
             Response.ContentType = "application/octet-stream";
             // Response.End aborts the thread with a ThreadAbortException, so any code placed after
-            // a call to fn() or DownLoadFiles never runs. Callers therefore make this their last
-            // step.
+            // a call to DownloadExportFile() or DownLoadFiles never runs. Callers therefore make this
+            // their last step.
             Response.Flush();
             Response.WriteFile(objFile.FullName);
             Response.End();
         }
     }
     /// <summary>
-    /// Same as fn, but with an explicit relative name and extension. For example,
+    /// Same as DownloadExportFile, but with an explicit relative name and extension. For example,
     /// ("ExportFiles/UCI/ABC_X1", "txt") serves ..\ExportFiles\UCI\ABC_X1.txt.
     /// </summary>
     protected void DownLoadFiles(string FName, string Ext)
@@ -224,9 +223,9 @@ public partial class management_frontendexports_ODIN : System.Web.UI.Page, Syste
         if (ds.Tables[0].Rows.Count > 0)
         {
            
-            // savefilepath and path must name the same file, because fn() rebuilds the physical
-            // path from savefilepath plus ".txt". For example, filename "ABC" and date "X1" give
-            // ExportFiles/UCI/ABC_X1.
+            // savefilepath and path must name the same file, because DownloadExportFile() rebuilds the
+            // physical path from savefilepath plus ".txt". For example, filename "ABC" and date "X1"
+            // give ExportFiles/UCI/ABC_X1.
             savefilepath = "ExportFiles/UCI/" + ds.Tables[1].Rows[0]["filename"].ToString() + '_' + ds.Tables[1].Rows[0]["date"].ToString();
             path = Server.MapPath("../ExportFiles/UCI/") + ds.Tables[1].Rows[0]["filename"].ToString() + '_' + ds.Tables[1].Rows[0]["date"].ToString() + '.' + "txt";
          
@@ -313,7 +312,7 @@ public partial class management_frontendexports_ODIN : System.Web.UI.Page, Syste
                 }
             }
             // Called last because it ends the response.
-            fn();
+            DownloadExportFile();
         }
         else
         {
@@ -398,7 +397,7 @@ public partial class management_frontendexports_ODIN : System.Web.UI.Page, Syste
                     cmd.ExecuteNonQuery();
                 }
             }
-            fn();
+            DownloadExportFile();
         }
         else
         {
@@ -525,8 +524,7 @@ public partial class management_frontendexports_ODIN : System.Web.UI.Page, Syste
 			ExportFiles_CreateUser,ExportFiles_CreateDateTime";
         string fldvalue = "'" + Session["UserSegID"].ToString().Replace("'", "''") + "','MANUAL_POSITION','" + FileName.Replace("'", "''") + "'," + MaxNumber + ",'" + FilePath.Replace("'", "''") + "','" + Session["UserID"].ToString().Replace("'", "''") + "'," + "GetDate()";
         
-        int retVal = oDBEngine.InsurtFieldValue("Trans_ExportFiles", field, fldvalue);
-        return retVal;
+        return oDBEngine.InsurtFieldValue("Trans_ExportFiles", field, fldvalue);
     }
 
     /// <summary>
@@ -728,7 +726,7 @@ public partial class management_frontendexports_ODIN : System.Web.UI.Page, Syste
             }
         }
         // Called last because it ends the response.
-        fn();
+        DownloadExportFile();
     }
 
     /// <summary>
@@ -803,7 +801,7 @@ public partial class management_frontendexports_ODIN : System.Web.UI.Page, Syste
                 }
             }
             // Called last because it ends the response.
-            fn();
+            DownloadExportFile();
         }
         else
         {
@@ -919,7 +917,7 @@ public partial class management_frontendexports_ODIN : System.Web.UI.Page, Syste
             cmd.Parameters.AddWithValue("@file_path", savefilepath);
             cmd.ExecuteNonQuery();
         }
-        fn();
+        DownloadExportFile();
     }
 
     /// <summary>
@@ -954,7 +952,8 @@ public partial class management_frontendexports_ODIN : System.Web.UI.Page, Syste
         }
     }
 
-    /// <summary>Sends the file at the full path as a download, as fn() does, and ends the response.</summary>
+    /// <summary>Sends the file at the full path as a download, as DownloadExportFile() does, and ends
+    /// the response.</summary>
     private void Download(string filePath)
     {
         FileInfo objFile = new FileInfo(filePath);

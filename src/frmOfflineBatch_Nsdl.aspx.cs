@@ -84,7 +84,7 @@ public partial class management_frmOfflineBatch_Nsdl : System.Web.UI.Page
                 InputType[6] = "V";
 
                 InputValue[0] = "InsertOfflineBatch";
-                InputValue[1] = path.ToString().Trim();
+                InputValue[1] = path.Trim();
                 InputValue[2] = Session["usersegid"].ToString();
                 InputValue[3] = Session["LastCompany"].ToString();
                 InputValue[4] = Session["userid"].ToString();

@@ -339,7 +339,7 @@ public class management_SBCfee : System.Web.UI.Page, System.Web.UI.ICallbackEven
             }
             else
             {
-                taxrate = Convert.ToDecimal(txtrate.Text.ToString());
+                taxrate = Convert.ToDecimal(txtrate.Text);
             }
             if (txtrate1.Text == "")
             {
@@ -347,7 +347,7 @@ public class management_SBCfee : System.Web.UI.Page, System.Web.UI.ICallbackEven
             }
             else
             {
-                taxrate1 = Convert.ToDecimal(txtrate1.Text.ToString());
+                taxrate1 = Convert.ToDecimal(txtrate1.Text);
             }
             if (ddlrmainacc.Text == "0")
             {
@@ -381,7 +381,7 @@ public class management_SBCfee : System.Web.UI.Page, System.Web.UI.ICallbackEven
             }
             else
             {
-                group = txtGroup_hidden.Text.ToString();
+                group = txtGroup_hidden.Text;
             }
             string setClause = "SBC_CompanyID='" + SqlText(ddlcmpname.SelectedItem.Value) + "',SBC_ExchangeSegmentID='" + SqlText(segment) + "',SBC_DateFrom='" + SqlText(Dateedit.Value) + "',SBC_Rate=" + taxrate
             + ",SBC_RateOPT=" + taxrate1 + ",SBC_ApplicableFor='" + SqlText(cmbcharge.SelectedItem.Value) + "',SBC_STApplicable='" + SqlText(ddltaxapp.SelectedItem.Value) + "',SBC_GnAcCode='" + SqlText(rmainacc) + "',SBC_SbAcCode='" + SqlText(reacc)
@@ -400,7 +400,7 @@ public class management_SBCfee : System.Web.UI.Page, System.Web.UI.ICallbackEven
             try
             {
                 string checkDateFrom = "";
-                System.Data.DataTable checkdatafrom = oDBEngine.GetDataTable("select SBC_DateFrom from Config_SBC where SBC_ExchangeSegmentID='" + Session["Usersegid"].ToString() + "' and SBC_CompanyID='" + Session["LastCompany"].ToString() + "' and SBC_ChargeGroupID='" + txtGroup_hidden.Text.ToString().Replace("'", "''") + "' ");
+                System.Data.DataTable checkdatafrom = oDBEngine.GetDataTable("select SBC_DateFrom from Config_SBC where SBC_ExchangeSegmentID='" + Session["Usersegid"].ToString() + "' and SBC_CompanyID='" + Session["LastCompany"].ToString() + "' and SBC_ChargeGroupID='" + txtGroup_hidden.Text.Replace("'", "''") + "' ");
                 for (int cd = 0; cd < checkdatafrom.Rows.Count; cd++)
                 {
 
@@ -500,7 +500,7 @@ public class management_SBCfee : System.Web.UI.Page, System.Web.UI.ICallbackEven
                     SaveMIS_CMD.Parameters.AddWithValue("@SBC_ModifyUser", lastmodifyuser);                    
                     if (txtGroup_hidden.Text != "")
                     {
-                        SaveMIS_CMD.Parameters.AddWithValue("@SBC_ChargeGroupID", txtGroup_hidden.Text.ToString());
+                        SaveMIS_CMD.Parameters.AddWithValue("@SBC_ChargeGroupID", txtGroup_hidden.Text);
                     }
                     else
                     {

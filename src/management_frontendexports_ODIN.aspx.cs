@@ -454,7 +454,7 @@ public partial class management_frontendexports_ODIN : System.Web.UI.Page, Syste
         }
         else if (ddlGroup.SelectedItem.Value.ToString() == "1")
         {
-            val[3] = ddlgrouptype.SelectedItem.Text.ToString().Trim();
+            val[3] = ddlgrouptype.SelectedItem.Text.Trim();
             if (rdddlgrouptypeAll.Checked == true)
                 val[4] = "ALL";
             else

@@ -305,7 +305,7 @@ public partial class management_stt : System.Web.UI.Page, System.Web.SessionStat
             }
             else
             {
-                delpurchase = Convert.ToDecimal(txtdelpurchase.Text.ToString());
+                delpurchase = Convert.ToDecimal(txtdelpurchase.Text);
             }
             if (txtdelsale.Text == "")
             {
@@ -313,7 +313,7 @@ public partial class management_stt : System.Web.UI.Page, System.Web.SessionStat
             }
             else
             {
-                delsale = Convert.ToDecimal(txtdelsale.Text.ToString());
+                delsale = Convert.ToDecimal(txtdelsale.Text);
             }
             if (txtsoff.Text == "")
             {
@@ -321,7 +321,7 @@ public partial class management_stt : System.Web.UI.Page, System.Web.SessionStat
             }
             else
             {
-                soff = Convert.ToDecimal(txtsoff.Text.ToString());
+                soff = Convert.ToDecimal(txtsoff.Text);
             }
             if (txtdelpurchaseETF.Text == "")
             {
@@ -329,7 +329,7 @@ public partial class management_stt : System.Web.UI.Page, System.Web.SessionStat
             }
             else
             {
-                delpurchaseETF = Convert.ToDecimal(txtdelpurchaseETF.Text.ToString());
+                delpurchaseETF = Convert.ToDecimal(txtdelpurchaseETF.Text);
             }
             if (txtdelsaleETF.Text == "")
             {
@@ -337,7 +337,7 @@ public partial class management_stt : System.Web.UI.Page, System.Web.SessionStat
             }
             else
             {
-                delsaleETF = Convert.ToDecimal(txtdelsaleETF.Text.ToString());
+                delsaleETF = Convert.ToDecimal(txtdelsaleETF.Text);
             }
             if (txtsoffETF.Text == "")
             {
@@ -345,7 +345,7 @@ public partial class management_stt : System.Web.UI.Page, System.Web.SessionStat
             }
             else
             {
-                soffETF = Convert.ToDecimal(txtsoffETF.Text.ToString());
+                soffETF = Convert.ToDecimal(txtsoffETF.Text);
             }
 
             if (txtfpurchase.Text == "")
@@ -354,7 +354,7 @@ public partial class management_stt : System.Web.UI.Page, System.Web.SessionStat
             }
             else
             {
-                fpurchase = Convert.ToDecimal(txtfpurchase.Text.ToString());
+                fpurchase = Convert.ToDecimal(txtfpurchase.Text);
             }
             if (txtfsale.Text == "")
             {
@@ -362,7 +362,7 @@ public partial class management_stt : System.Web.UI.Page, System.Web.SessionStat
             }
             else
             {
-                fsale = Convert.ToDecimal(txtfsale.Text.ToString());
+                fsale = Convert.ToDecimal(txtfsale.Text);
             }
             if (txtopurchase.Text == "")
             {
@@ -370,7 +370,7 @@ public partial class management_stt : System.Web.UI.Page, System.Web.SessionStat
             }
             else
             {
-                opurchase = Convert.ToDecimal(txtopurchase.Text.ToString());
+                opurchase = Convert.ToDecimal(txtopurchase.Text);
             }
             if (txtfsrate.Text == "")
             {
@@ -378,7 +378,7 @@ public partial class management_stt : System.Web.UI.Page, System.Web.SessionStat
             }
             else
             {
-                fsrate = Convert.ToDecimal(txtfsrate.Text.ToString());
+                fsrate = Convert.ToDecimal(txtfsrate.Text);
             }
             if (txtfexpiry.Text == "")
             {
@@ -386,7 +386,7 @@ public partial class management_stt : System.Web.UI.Page, System.Web.SessionStat
             }
             else
             {
-                fexpiry = Convert.ToDecimal(txtfexpiry.Text.ToString());
+                fexpiry = Convert.ToDecimal(txtfexpiry.Text);
             }
             if (txtosale.Text == "")
             {
@@ -394,7 +394,7 @@ public partial class management_stt : System.Web.UI.Page, System.Web.SessionStat
             }
             else
             {
-                tosale = Convert.ToDecimal(txtosale.Text.ToString());
+                tosale = Convert.ToDecimal(txtosale.Text);
             }
             if (txtGroup.Text == "")
             {
@@ -402,7 +402,7 @@ public partial class management_stt : System.Web.UI.Page, System.Web.SessionStat
             }
             else
             {
-                group = txtGroup_hidden.Text.ToString();
+                group = txtGroup_hidden.Text;
             }
 
 
@@ -510,7 +510,7 @@ public partial class management_stt : System.Web.UI.Page, System.Web.SessionStat
             try
             {
                 string flag = "";
-                DT = oDBEngine.GetDataTable("select STTRates_DateFrom from Config_STTRates where STTRates_ExchangeSegmentID='" + Session["Usersegid"].ToString() + "' and STTRates_CompanyID='" + Session["LastCompany"].ToString() + "' and STTRates_ChargeGroupID='" + txtGroup_hidden.Text.ToString().Replace("'", "''") + "' ");
+                DT = oDBEngine.GetDataTable("select STTRates_DateFrom from Config_STTRates where STTRates_ExchangeSegmentID='" + Session["Usersegid"].ToString() + "' and STTRates_CompanyID='" + Session["LastCompany"].ToString() + "' and STTRates_ChargeGroupID='" + txtGroup_hidden.Text.Replace("'", "''") + "' ");
                 for (int i = 0; i < DT.Rows.Count; i++)
                 {
                     if (DT.Rows[i]["STTRates_DateFrom"].ToString() == Convert.ToString(Dateedit.Value))
@@ -758,7 +758,7 @@ public partial class management_stt : System.Web.UI.Page, System.Web.SessionStat
                             command.Parameters.AddWithValue("@STTRates_ModifyUser", this.lastmodifyuser);
                             if (txtGroup_hidden.Text != "")
                             {
-                                command.Parameters.AddWithValue("@STTRates_ChargeGroupID", txtGroup_hidden.Text.ToString());
+                                command.Parameters.AddWithValue("@STTRates_ChargeGroupID", txtGroup_hidden.Text);
                             }
                             else
                             {

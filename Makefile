@@ -8,7 +8,7 @@ PG_CONNECTION ?= Host=127.0.0.1;Port=5432;Username=backoffice;Password=backoffic
 # Must match web.config's SaveCSVsql.
 CSV_SQL ?= /var/tmp/backoffice-csv
 RUN := $(CURDIR)/run
-MCS := mcs -nologo -debug -nowarn:108,109,168,169,219,414,618,649
+MCS := mcs -nologo -debug -nowarn:108,109,618
 REFS := -r:System.Web.dll -r:System.Data.dll -r:System.Configuration.dll -r:System.Web.Extensions.dll -r:System.Drawing.dll
 SRC := $(wildcard src/*.cs)
 

@@ -52,6 +52,8 @@ public class management_UpdateBseSymbol : System.Web.UI.Page
         oGenericStoreProcedure = new GenericStoreProcedure();
         try
         {
+            Path.GetFullPath(OFDSelectFile.PostedFile.FileName);
+
             // The "N" format gives 32 hex digits with no hyphens, so each upload gets its own name
             // and the client's file name never becomes part of the stored path.
             string fileName = Guid.NewGuid().ToString("N");

@@ -52,6 +52,7 @@ public class management_UpdateBseSymbol : System.Web.UI.Page
         oGenericStoreProcedure = new GenericStoreProcedure();
         try
         {
+            // Throws on an upload with no file chosen (an empty name), which the catch reports.
             Path.GetFullPath(OFDSelectFile.PostedFile.FileName);
 
             // The "N" format gives 32 hex digits with no hyphens, so each upload gets its own name

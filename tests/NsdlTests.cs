@@ -40,7 +40,7 @@ public class NsdlTests
         Assert.Contains("alert('File Already Imported')", Import(File).Html);
         Assert.Equal(3L, Site.Scalar("select count(*) from Trans_NsdlOfflineBatch"));
 
-        // Two users importing at the same moment each import their own file.
+        // Three users importing at the same moment each import their own file.
         var users = new[] { "00000043", "00000044", "00000045" }.ToDictionary(batch => batch, batch => new Site(Dp));
         foreach (var user in users.Values) user.Get("/management/frmOfflineBatch_Nsdl.aspx");
         Parallel.ForEach(users, user => user.Value.Upload("NSDLSelectFile", File.Replace("00000042", user.Key), new(), "BtnSave"));
